@@ -1,0 +1,423 @@
+namespace Ageing
+{
+	public class Ageingdetails : BLL.BllDisposable
+	{
+		public void Sebiblocknewpurchase_oldAgeing(string tcFirmfilter, string tcFilepath, out System.Data.DataTable tblFilename, Ldcommon.ldclasslibrary loLdcommon, string tcAgeingfile, string tcBlockcashfile, string tcBlockderfile, int tnIgnoreprovider, System.DateTime tdFinancedate, string tcBlockAgeingfile)
+		{
+			tblFilename = new System.Data.DataTable();
+			if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State != System.Data.ConnectionState.Open)
+			{
+				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(1);
+				if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				{
+					((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+				}
+				tblFilename = null;
+				return;
+			}
+			if (System.Environment.Is64BitOperatingSystem && !System.Environment.Is64BitProcess)
+			{
+				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(205);
+				if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				{
+					((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+				}
+				tblFilename = null;
+				return;
+			}
+			System.IO.StreamWriter streamWriter = null;
+			System.IO.StreamWriter streamWriter2 = null;
+			System.IO.StreamWriter streamWriter3 = null;
+			string text2 = string.Empty;
+			try
+			{
+				if (string.IsNullOrEmpty(tcBlockcashfile))
+				{
+					loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301761);
+					tblFilename = null;
+					if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+					{
+						((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+					}
+				}
+				else if (string.IsNullOrEmpty(tcBlockderfile))
+				{
+					loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301761);
+					tblFilename = null;
+					if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+					{
+						((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+					}
+				}
+				else if (string.IsNullOrEmpty(tcBlockAgeingfile))
+				{
+					loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304005);
+					tblFilename = null;
+					if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+					{
+						((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+					}
+				}
+				else
+				{
+					System.Data.DataTable dataTable = new System.Data.DataTable();
+					System.Data.XmlReadMode xmlReadMode = dataTable.ReadXml(tcAgeingfile);
+
+					System.Data.DataTable dataTable2 = new System.Data.DataTable();
+					string selectCommandText = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301876) + tcFirmfilter.Replace(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5278), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301941)) + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5330);
+					text2 = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302004);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302097);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302229);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302334);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(33014);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302405);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302518);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302623);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302688);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302787);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302878);
+					text2 += selectCommandText;
+
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(25854);
+					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302913);
+					loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(text2, loLdcommon.gcConn);
+					loLdcommon.moDataadapter.Fill(dataTable2);
+					if (dataTable2.Rows.Count == 0)
+					{
+						loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302990);
+						if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+						{
+							((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+						}
+						tblFilename = null;
+						if (dataTable != null)
+						{
+							dataTable.Dispose();
+						}
+						dataTable = null;
+						if (dataTable2 != null)
+						{
+							dataTable2.Dispose();
+						}
+						dataTable2 = null;
+					}
+					else
+					{
+						dataTable2.PrimaryKey = new System.Data.DataColumn[]
+						{
+							dataTable2.Columns[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
+						};
+						string text3;
+						if (tcFilepath.Trim() == "")
+						{
+							text3 = System.IO.Path.GetTempPath();
+						}
+						else
+						{
+							text3 = tcFilepath.Trim();
+						}
+						if (!System.IO.Directory.Exists(text3) && !loLdcommon.Createdirectory(text3))
+						{
+							tblFilename = null;
+						}
+						else
+						{
+							int num = 0;
+							int num2 = 0;
+							int num3 = 0;
+							string path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303087) + tcBlockcashfile;
+							string path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303087) + tcBlockderfile;
+							text2 = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303100);
+							text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303171);
+							text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303214);
+							text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303235);
+
+							loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(text2, loLdcommon.gcConn);
+							loLdcommon.moDataadapter.Fill(tblFilename);
+							System.Data.DataRow dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							streamWriter = new System.IO.StreamWriter(path);
+							streamWriter2 = new System.IO.StreamWriter(path2);
+							for (int i = 0; i <= dataTable.Rows.Count - 1; i++)
+							{
+								num++;
+								System.Data.DataRow dataRow2 = dataTable2.Rows.Find(new object[]
+								{
+									dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
+								});
+								if (dataRow2 != null)
+								{
+									if (System.Convert.ToInt32(dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303293)]) == 2 || tnIgnoreprovider == 1)
+									{
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
+										{
+											num2++;
+											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303414));
+										}
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
+										{
+											num3++;
+											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303414));
+										}
+									}
+								}
+							}
+							if (streamWriter != null)
+							{
+								streamWriter.Close();
+							}
+							if (streamWriter2 != null)
+							{
+								streamWriter2.Close();
+							}
+							string importid = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304114), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							string importid2 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304157), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockcashfile;
+							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockderfile;
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							streamWriter = new System.IO.StreamWriter(path);
+							streamWriter2 = new System.IO.StreamWriter(path2);
+							num = 0;
+							num2 = 0;
+							num3 = 0;
+							for (int j = 0; j <= dataTable.Rows.Count - 1; j++)
+							{
+								num++;
+								System.Data.DataRow dataRow3 = dataTable2.Rows.Find(new object[]
+								{
+									dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
+								});
+								if (dataRow3 != null)
+								{
+									if (System.Convert.ToInt32(dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303293)]) == 2 || tnIgnoreprovider == 1)
+									{
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
+										{
+											num2++;
+											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303545));
+										}
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
+										{
+											num3++;
+											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303545));
+										}
+									}
+								}
+							}
+							if (streamWriter != null)
+							{
+								streamWriter.Close();
+							}
+							if (streamWriter2 != null)
+							{
+								streamWriter2.Close();
+							}
+							string importid3 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304196), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							string importid4 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304243), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303634) + tcBlockcashfile;
+							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockderfile;
+							string text4 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockAgeingfile;
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = text4;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							streamWriter = new System.IO.StreamWriter(path);
+							streamWriter2 = new System.IO.StreamWriter(path2);
+							streamWriter3 = new System.IO.StreamWriter(text4);
+							num = 0;
+							num2 = 0;
+							num3 = 0;
+							int num4 = 0;
+							for (int k = 0; k <= dataTable.Rows.Count - 1; k++)
+							{
+								num++;
+								System.Data.DataRow dataRow4 = dataTable2.Rows.Find(new object[]
+								{
+									dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
+								});
+								if (dataRow4 != null)
+								{
+									if (System.Convert.ToInt32(dataRow4[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303293)]) == 5 || tnIgnoreprovider == 1)
+									{
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
+										{
+											num2++;
+											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304286));
+											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304329));
+										}
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
+										{
+											num3++;
+											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304372));
+											num4++;
+											if (num4 == 1)
+											{
+												streamWriter3.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304415));
+											}
+											streamWriter3.WriteLine(System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304476));
+										}
+									}
+								}
+							}
+							if (streamWriter != null)
+							{
+								streamWriter.Close();
+							}
+							if (streamWriter2 != null)
+							{
+								streamWriter2.Close();
+							}
+							if (streamWriter3 != null)
+							{
+								streamWriter3.Close();
+							}
+							string importid5 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304505), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							string importid6 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304554), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							string importid7 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304599), text4, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num4, new System.IO.FileInfo(text4).Length, System.IO.File.GetLastWriteTime(text4), 0, 0.0);
+							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockcashfile;
+							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockderfile;
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							dataRow = tblFilename.NewRow();
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
+							tblFilename.Rows.Add(dataRow);
+							streamWriter = new System.IO.StreamWriter(path);
+							streamWriter2 = new System.IO.StreamWriter(path2);
+							num = 0;
+							num2 = 0;
+							num3 = 0;
+							for (int l = 0; l <= dataTable.Rows.Count - 1; l++)
+							{
+								num++;
+								System.Data.DataRow dataRow5 = dataTable2.Rows.Find(new object[]
+								{
+									dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
+								});
+								if (dataRow5 != null)
+								{
+									if (System.Convert.ToInt32(dataRow5[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303293)]) == 7 || tnIgnoreprovider == 1)
+									{
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
+										{
+											num2++;
+											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304286));
+											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304329));
+										}
+										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
+										{
+											num3++;
+											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304372));
+										}
+									}
+								}
+							}
+							if (streamWriter != null)
+							{
+								streamWriter.Close();
+							}
+							if (streamWriter2 != null)
+							{
+								streamWriter2.Close();
+							}
+							if (streamWriter != null)
+							{
+								streamWriter.Dispose();
+							}
+							if (streamWriter2 != null)
+							{
+								streamWriter2.Dispose();
+							}
+							streamWriter = null;
+							streamWriter2 = null;
+							if (dataTable != null)
+							{
+								dataTable.Dispose();
+							}
+							dataTable = null;
+							if (dataTable2 != null)
+							{
+								dataTable2.Dispose();
+							}
+							dataTable2 = null;
+							text2 = null;
+							dataRow = null;
+							string importid8 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304652), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							string importid9 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304693), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123516);
+							if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+							{
+								((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+							}
+						}
+					}
+				}
+			}
+			catch (System.Exception ex)
+			{
+				int num5 = 0;
+				if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123589)) && System.Text.RegularExpressions.Regex.Match(ex.StackTrace, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123589)).Index > 0)
+				{
+					num5 = System.Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123600), 0) + 6));
+				}
+				if (streamWriter != null)
+				{
+					streamWriter.Close();
+				}
+				if (streamWriter2 != null)
+				{
+					streamWriter2.Close();
+				}
+				if (streamWriter != null)
+				{
+					streamWriter.Dispose();
+				}
+				if (streamWriter2 != null)
+				{
+					streamWriter2.Dispose();
+				}
+				streamWriter = null;
+				streamWriter2 = null;
+				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123613) + ex.Message + System.Environment.NewLine + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123660) + System.Reflection.MethodBase.GetCurrentMethod().Name + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123679) + num5.ToString();
+				loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), text2);
+				if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				{
+					((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+				}
+			}
+			finally
+			{
+				if (loLdcommon.moDataadapter != null)
+				{
+					((System.ComponentModel.Component)loLdcommon.moDataadapter).Dispose();
+				}
+				loLdcommon.moDataadapter = null;
+				((System.ComponentModel.Component)loLdcommon.gcConn).Dispose();
+				loLdcommon.gcConn = null;
+			}
+		}
+	}
+}
