@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace Ageing
 {
-    public class Ageingdetails:BLL.BllDisposable
+    public partial class Ageingdetails:BLL.BllDisposable
     {
       public DataTable Malphododefault(int tnEntirebranch,int tnEntireproduct,string tcBranchcode,string tcProductcode, DateTime tdTransactiondate,Ldcommon.ldclasslibrary loLdcommon, int tnIgnorebounced,int tnTotaldays1, int tnTotaldays2,int tnTotaldays3,int tnTotaldays4
                              ,int tnTotaldays5,int tnTotaldays6,int tnTotaldays7,int tnTotaldays8,int tnTotaldays9,int tnTotaldays10,int tnTotaldays11,int tnTotaldays12,int tnSebiAgeing,out string tcSebiageingdate,out string tcCashpayindate

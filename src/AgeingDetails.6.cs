@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 using System.Text.RegularExpressions;
 using BLL;
 using System.Reflection;
@@ -14,7 +13,7 @@ namespace Ageing
     /// <summary>
     /// Builds the text export files for the ageing run from an XML file of line items.
     /// </summary>
-    public class Ageingdetails : BllDisposable
+    public partial class Ageingdetails : BllDisposable
     {
         /// <summary>
         /// Returns a table whose rows are the query result followed by four generated file names,

@@ -17,7 +17,7 @@ namespace Ageing
     /// Ageing operations run against the caller's ldclasslibrary connection, which each call closes
     /// and then disposes.
     /// </summary>
-    public class Ageingdetails : BllDisposable
+    public partial class Ageingdetails : BllDisposable
     {
         #region MTF client wise ageing
 

@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Ageing
 {
-    public class Ageingdetails : BLL.BllDisposable
+    public partial class Ageingdetails : BLL.BllDisposable
     {
         private static string SqlValue(string tcValue)
         {

@@ -7,7 +7,7 @@ using BLL;
 
 namespace Ageing
 {
-    public class Ageingdetails : BllDisposable
+    public partial class Ageingdetails : BllDisposable
     {
         #region "Method"
 

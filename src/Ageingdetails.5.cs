@@ -11,11 +11,10 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 
 namespace Ageing
 {
-    public class Ageingdetails : BllDisposable
+    public partial class Ageingdetails : BllDisposable
     {
         public DataTable CuspaAgeing(int tnEntirebranch, int tnEntireproduct, string tcBranchcode, string tcProductcode, DateTime tdTransactiondate, ldclasslibrary loLdcommon, int tnIgnorebounced, int tnTotaldays1, int tnTotaldays2, int tnTotaldays3, int tnTotaldays4, int tnTotaldays5, int tnTotaldays6, int tnTotaldays7, int tnTotaldays8, int tnTotaldays9, int tnTotaldays10, int tnTotaldays11, int tnTotaldays12, int tnSebiAgeing, out string tcSebiageingdate, out string tcCashpayindate, out string tcFopayindate, DateTime tdMarketdate, out DataTable tblSettlepick)
         {

@@ -162,6 +162,8 @@ namespace Ageing
                 lcStr = lcStr + "where sebi_block_status <>  'N' and nvl(isactive,1) = 1 ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcStr, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(tblFilename);
+                tblFilename.Columns.Add("flname");
+                tblFilename.Columns.Add("flstatus", typeof(int));
                 // Every file written gets a row with flstatus 0, added in write order: main cash,
                 // main deriv, then Backup, Cash/Deriv and RISK, two at a time.
                 var loRow = tblFilename.NewRow();

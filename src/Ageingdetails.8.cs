@@ -1,6 +1,6 @@
 namespace Ageing
 {
-	public class Ageingdetails : BLL.BllDisposable
+	public partial class Ageingdetails : BLL.BllDisposable
 	{
 		public void Sebiblocknewpurchase_oldAgeing(string tcFirmfilter, string tcFilepath, out System.Data.DataTable tblFilename, Ldcommon.ldclasslibrary loLdcommon, string tcAgeingfile, string tcBlockcashfile, string tcBlockderfile, int tnIgnoreprovider, System.DateTime tdFinancedate, string tcBlockAgeingfile)
 		{

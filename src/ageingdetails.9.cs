@@ -15,7 +15,7 @@ namespace Ageing
    /// caller's connection and sets it to null before returning, so a new open connection must be
    /// set on loLdcommon before each call.
    /// </summary>
-   public class Ageingdetails:BLL.BllDisposable
+   public partial class Ageingdetails:BLL.BllDisposable
     {
         /// <summary>
         /// Returns the violation rows, or null with gcErrormessage set when the connection is not

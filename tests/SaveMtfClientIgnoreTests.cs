@@ -1,0 +1,48 @@
+using System.IO;
+using Ldcommon;
+using Xunit;
+
+namespace Ageing.Tests
+{
+    public class SaveMtfClientIgnoreTests
+    {
+        private static readonly string[] gaColumns = { "Client Code", "OS DUES" };
+
+        [Fact]
+        public void FlagsTheFirmsClientsWithDuesOnThatDayOnly()
+        {
+            Database loDb = new Database();
+            loDb.Execute(
+                "INSERT INTO CONTACT_MASTER VALUES ('F1','C1')",
+                "INSERT INTO CONTACT_MASTER VALUES ('F1','C2')",
+                "INSERT INTO CONTACT_MASTER VALUES ('F2','C3')",
+                "INSERT INTO PARAMETER VALUES ('C1','NSE',0,TO_DATE('10/12/2026','dd/mm/yyyy'),NULL)",
+                "INSERT INTO PARAMETER VALUES ('C2','BSE',0,TO_DATE('10/12/2026','dd/mm/yyyy'),'Y')",
+                "INSERT INTO PARAMETER VALUES ('C3','NSE',0,TO_DATE('10/12/2026','dd/mm/yyyy'),'Y')",
+                "INSERT INTO PARAMETER VALUES ('C1','MCX',0,TO_DATE('09/12/2026','dd/mm/yyyy'),'Y')",
+                "INSERT INTO PARAMETER VALUES ('C1','NSE',1,TO_DATE('10/12/2026','dd/mm/yyyy'),NULL)",
+                "INSERT INTO PARAMETER VALUES ('C1','XYZ',0,TO_DATE('10/12/2026','dd/mm/yyyy'),NULL)");
+            string lcXml = loDb.Xml(gaColumns, new object[] { "C1", "500.50" }, new object[] { "C2", "0" }, new object[] { "C3", "100" });
+            ldclasslibrary loLdcommon = loDb.Context();
+
+            string lcResult = new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, new System.DateTime(2026, 12, 10, 15, 30, 0));
+
+            Assert.Equal(Validationconstants.COMMONMSG_256, lcResult);
+            Assert.Null(loLdcommon.gcConn);
+            // C1's NSE row that day is flagged; C2's earlier flag is cleared; the other firm's
+            // client, the other day, TYPE 1 and the group outside the five keep their flags.
+            Assert.Equal(new[] { "C1 NSE 0 10 Y", "C2 BSE 0 10 -", "C3 NSE 0 10 Y", "C1 MCX 0 09 Y", "C1 NSE 1 10 -", "C1 XYZ 0 10 -" }, loDb.Values("SELECT PARTY_CODE || ' ' || FIRM_GROUP || ' ' || TYPE || ' ' || TO_CHAR(POS_DATE,'DD') || ' ' || NVL(IGNORE_IN_AGING,'-') AS ROWTEXT FROM PARAMETER ORDER BY ROWID"));
+        }
+
+        [Fact]
+        public void MissingXmlFileGivesNullAndSaysSo()
+        {
+            Database loDb = new Database();
+            ldclasslibrary loLdcommon = loDb.Context();
+            string lcXml = Path.Combine(loDb.gcFolder, "none.xml");
+
+            Assert.Null(new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, new System.DateTime(2026, 12, 10)));
+            Assert.Equal(Functionconstants.COMMONMSG_000 + "File -" + lcXml + Functionconstants.COMMONMSG_501, loLdcommon.gcErrormessage);
+        }
+    }
+}
