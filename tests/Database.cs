@@ -20,7 +20,10 @@ namespace Ageing.Tests
         internal Database()
         {
             gcConnectionstring = "Data Source=" + Path.Combine(gcFolder, "ageing.db");
-            Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "schema.sql")).Split(';'));
+            foreach (string lcStatement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "schema.sql")).Split(';').Where(lcItem => lcItem.Trim().Length > 0))
+            {
+                Execute(lcStatement, new object[0]);
+            }
         }
 
         internal ldclasslibrary Context()
@@ -37,16 +40,23 @@ namespace Ageing.Tests
             return loLdcommon;
         }
 
-        internal void Execute(params string[] taStatements)
+        private void Execute(string tcSql, object[] taValues)
         {
             using (OracleConnection loConn = new OracleConnection(gcConnectionstring))
             {
                 loConn.Open();
-                foreach (string lcStatement in taStatements.Where(lcItem => lcItem.Trim().Length > 0))
-                {
-                    new OracleCommand(lcStatement, loConn).ExecuteNonQuery();
-                }
+                OracleCommand loCommand = new OracleCommand(tcSql, loConn);
+                loCommand.Parameters.AddRange(taValues.Select(toValue => new OracleParameter(null, toValue)).ToArray());
+                loCommand.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>
+        /// Adds one row to the table, its values bound by position.
+        /// </summary>
+        internal void Insert(string tcTable, params object[] taValues)
+        {
+            Execute("INSERT INTO " + tcTable + " VALUES (" + string.Join(",", taValues.Select((toValue, lnIdx) => ":" + lnIdx)) + ")", taValues);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Ldcommon;
 using Xunit;
@@ -12,20 +13,20 @@ namespace Ageing.Tests
         public void FlagsTheFirmsClientsWithDuesOnThatDayOnly()
         {
             Database loDb = new Database();
-            loDb.Execute(
-                "INSERT INTO CONTACT_MASTER VALUES ('F1','C1')",
-                "INSERT INTO CONTACT_MASTER VALUES ('F1','C2')",
-                "INSERT INTO CONTACT_MASTER VALUES ('F2','C3')",
-                "INSERT INTO PARAMETER VALUES ('C1','NSE',0,TO_DATE('10/12/2026','dd/mm/yyyy'),NULL)",
-                "INSERT INTO PARAMETER VALUES ('C2','BSE',0,TO_DATE('10/12/2026','dd/mm/yyyy'),'Y')",
-                "INSERT INTO PARAMETER VALUES ('C3','NSE',0,TO_DATE('10/12/2026','dd/mm/yyyy'),'Y')",
-                "INSERT INTO PARAMETER VALUES ('C1','MCX',0,TO_DATE('09/12/2026','dd/mm/yyyy'),'Y')",
-                "INSERT INTO PARAMETER VALUES ('C1','NSE',1,TO_DATE('10/12/2026','dd/mm/yyyy'),NULL)",
-                "INSERT INTO PARAMETER VALUES ('C1','XYZ',0,TO_DATE('10/12/2026','dd/mm/yyyy'),NULL)");
+            DateTime ldDay = new DateTime(2026, 12, 10);
+            loDb.Insert("CONTACT_MASTER", "F1", "C1");
+            loDb.Insert("CONTACT_MASTER", "F1", "C2");
+            loDb.Insert("CONTACT_MASTER", "F2", "C3");
+            loDb.Insert("PARAMETER", "C1", "NSE", 0, ldDay, null);
+            loDb.Insert("PARAMETER", "C2", "BSE", 0, ldDay, "Y");
+            loDb.Insert("PARAMETER", "C3", "NSE", 0, ldDay, "Y");
+            loDb.Insert("PARAMETER", "C1", "MCX", 0, ldDay.AddDays(-1), "Y");
+            loDb.Insert("PARAMETER", "C1", "NSE", 1, ldDay, null);
+            loDb.Insert("PARAMETER", "C1", "XYZ", 0, ldDay, null);
             string lcXml = loDb.Xml(gaColumns, new object[] { "C1", "500.50" }, new object[] { "C2", "0" }, new object[] { "C3", "100" });
             ldclasslibrary loLdcommon = loDb.Context();
 
-            string lcResult = new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, new System.DateTime(2026, 12, 10, 15, 30, 0));
+            string lcResult = new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, ldDay.AddHours(15.5));
 
             Assert.Equal(Validationconstants.COMMONMSG_256, lcResult);
             Assert.Null(loLdcommon.gcConn);
@@ -41,7 +42,7 @@ namespace Ageing.Tests
             ldclasslibrary loLdcommon = loDb.Context();
             string lcXml = Path.Combine(loDb.gcFolder, "none.xml");
 
-            Assert.Null(new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, new System.DateTime(2026, 12, 10)));
+            Assert.Null(new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, new DateTime(2026, 12, 10)));
             Assert.Equal(Functionconstants.COMMONMSG_000 + "File -" + lcXml + Functionconstants.COMMONMSG_501, loLdcommon.gcErrormessage);
         }
     }
