@@ -22,7 +22,7 @@ namespace Ageing.Tests
             gcConnectionstring = "Data Source=" + Path.Combine(gcFolder, "ageing.db");
             foreach (string lcStatement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "schema.sql")).Split(';').Where(lcItem => lcItem.Trim().Length > 0))
             {
-                Execute(lcStatement, new object[0]);
+                Execute(lcStatement);
             }
         }
 
@@ -40,7 +40,7 @@ namespace Ageing.Tests
             return loLdcommon;
         }
 
-        private void Execute(string tcSql, object[] taValues)
+        internal void Execute(string tcSql, params object[] taValues)
         {
             using (OracleConnection loConn = new OracleConnection(gcConnectionstring))
             {

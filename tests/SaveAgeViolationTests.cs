@@ -51,5 +51,17 @@ namespace Ageing.Tests
             Assert.Equal(new[] { "C1 - -" }, loDb.Values("SELECT CLIENT_ID || ' ' || NVL(DEFAULTER,'-') || ' ' || NVL(USER_TIME,'-') FROM CCRM_CLIENT_TAG_CLEARANCE"));
             Assert.Equal(new[] { "C1 99AGEING", "C2 ACTIVE" }, loDb.Values("SELECT ACCT_NO || ' ' || CRM_STATUS FROM CCRM_CUST_PERSONAL ORDER BY ACCT_NO"));
         }
+
+        [Fact]
+        public void AFailingUpdateUndoesTheTagInsertedBeforeIt()
+        {
+            Database loDb = Clients(0);
+            loDb.Execute("DROP TABLE SUBFIRM_AGEING_BLOCK");
+
+            Assert.Null(Save(loDb));
+
+            Assert.Equal(new[] { "0" }, loDb.Values("SELECT COUNT(*) FROM CCRM_CLIENT_TAG_CLEARANCE"));
+            Assert.Equal(new[] { "C1 ACTIVE", "C2 ACTIVE" }, loDb.Values("SELECT ACCT_NO || ' ' || CRM_STATUS FROM CCRM_CUST_PERSONAL ORDER BY ACCT_NO"));
+        }
     }
 }

@@ -36,6 +36,19 @@ namespace Ageing.Tests
         }
 
         [Fact]
+        public void WithoutDuesOnlyTheClearingIsCommitted()
+        {
+            Database loDb = new Database();
+            DateTime ldDay = new DateTime(2026, 12, 10);
+            loDb.Insert("CONTACT_MASTER", "F1", "C1");
+            loDb.Insert("PARAMETER", "C1", "NSE", 0, ldDay, "Y");
+            string lcXml = loDb.Xml(gaColumns, new object[] { "C1", "-20" });
+
+            Assert.Equal(Validationconstants.COMMONMSG_256, new Ageingdetails().SaveMtfClientIgnore(loDb.Context(), lcXml, ldDay));
+            Assert.Equal(new[] { "-" }, loDb.Values("SELECT NVL(IGNORE_IN_AGING,'-') FROM PARAMETER"));
+        }
+
+        [Fact]
         public void MissingXmlFileGivesNullAndSaysSo()
         {
             Database loDb = new Database();
