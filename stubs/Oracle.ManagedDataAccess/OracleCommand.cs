@@ -147,7 +147,7 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 char lcChar = tcStatement[lnIdx];
                 int lnStart = lnIdx;
-                if (lcChar == '\'' || lcChar == '"' || (lcChar == '-' && tcStatement.Substring(lnIdx).StartsWith("--")))
+                if (lcChar == '\'' || lcChar == '"' || string.CompareOrdinal(tcStatement, lnIdx, "--", 0, 2) == 0)
                 {
                     // A literal, a quoted name or a comment is copied as it stands.
                     lnIdx = tcStatement.IndexOf(lcChar == '-' ? '\n' : lcChar, lnIdx + 1);
@@ -167,21 +167,19 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     lnIdx = WordEnd(tcStatement, lnIdx);
                     string lcWord = tcStatement.Substring(lnStart, lnIdx - lnStart);
-                    string lcRest = tcStatement.Substring(lnIdx).TrimStart();
-                    bool llQualified = lcRest.StartsWith(".");
-                    if (lcPrevious != null && gaTablekeywords.Contains(lcPrevious.ToUpperInvariant()) && llQualified)
+                    int lnNext = lnIdx;
+                    while (lnNext < tcStatement.Length && char.IsWhiteSpace(tcStatement[lnNext]))
+                    {
+                        lnNext++;
+                    }
+                    if (lnNext < tcStatement.Length && tcStatement[lnNext] == '.' && lcPrevious != null && gaTablekeywords.Contains(lcPrevious.ToUpperInvariant()))
                     {
                         // The schema is dropped: the stand-in has one schema for all tables.
-                        lnIdx = tcStatement.IndexOf('.', lnIdx) + 1;
-                    }
-                    else if (lcWord.Equals("SYSDATE", StringComparison.OrdinalIgnoreCase) && !lcRest.StartsWith("(") && !llQualified
-                        && !loText.ToString().TrimEnd().EndsWith("."))
-                    {
-                        loText.Append(lcSysdate);
+                        lnIdx = lnNext + 1;
                     }
                     else
                     {
-                        loText.Append(lcWord);
+                        loText.Append(lcWord.Equals("SYSDATE", StringComparison.OrdinalIgnoreCase) ? lcSysdate : lcWord);
                     }
                     lcPrevious = lcWord;
                 }
