@@ -43,9 +43,13 @@ namespace Ageing.Tests
             loDb.Insert("CONTACT_MASTER", "F1", "C1");
             loDb.Insert("PARAMETER", "C1", "NSE", 0, ldDay, "Y");
             string lcXml = loDb.Xml(gaColumns, new object[] { "C1", "-20" });
+            ldclasslibrary loLdcommon = loDb.Context();
 
-            Assert.Equal(Validationconstants.COMMONMSG_256, new Ageingdetails().SaveMtfClientIgnore(loDb.Context(), lcXml, ldDay));
+            Assert.Equal(Validationconstants.COMMONMSG_256, new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, ldDay));
             Assert.Equal(new[] { "-" }, loDb.Values("SELECT NVL(IGNORE_IN_AGING,'-') FROM PARAMETER"));
+            // The calling program keeps its ldclasslibrary and sets a new open connection before calling again.
+            loLdcommon.gcConn = loDb.Context().gcConn;
+            Assert.Equal(Validationconstants.COMMONMSG_256, new Ageingdetails().SaveMtfClientIgnore(loLdcommon, lcXml, ldDay));
         }
 
         [Fact]

@@ -11,7 +11,26 @@ namespace Ldcommon
     public class ldclasslibrary
     {
         public OracleConnection gcConn;
-        public OracleDataAdapter moDataadapter = new OracleDataAdapter(new OracleCommand());
+        private OracleDataAdapter moHeldadapter;
+
+        /// <summary>
+        /// The adapter that the methods fill through; a new one is made whenever none is held.
+        /// </summary>
+        public OracleDataAdapter moDataadapter
+        {
+            get
+            {
+                if (moHeldadapter == null)
+                {
+                    moHeldadapter = new OracleDataAdapter(new OracleCommand());
+                }
+                return moHeldadapter;
+            }
+            set
+            {
+                moHeldadapter = value;
+            }
+        }
         public string gcFirmnumber;
         public string gcUserid;
         public string gcBranchid;
