@@ -110,6 +110,7 @@ namespace Ageing
                 loCommand.CommandText = lcStr;
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 loLdcommon.moDataadapter.Fill(loClicodes);
+                loClicodes.Columns.Add("ddpi_no");
                 // An empty result means none of the filtered firms matched. The method returns
                 // with a null table and writes no files.
                 if (loClicodes.Rows.Count == 0)

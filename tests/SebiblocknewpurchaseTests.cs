@@ -19,6 +19,19 @@ namespace Ageing.Tests
             return loFiles;
         }
 
+        /// <summary>
+        /// The output folder with the subfolders that the passes write to.
+        /// </summary>
+        private static string Output(Database toDb)
+        {
+            string lcOutput = Path.Combine(toDb.gcFolder, "out");
+            foreach (string lcFolder in new[] { "", "/Backup", "/Cash", "/Deriv", "/RISK" })
+            {
+                Directory.CreateDirectory(lcOutput + lcFolder);
+            }
+            return lcOutput;
+        }
+
         [Fact]
         public void WritesStatusFiveToCashAndDerivAndSevenToRisk()
         {
@@ -30,12 +43,7 @@ namespace Ageing.Tests
             loDb.Insert("FINSYS.CLIENT_BROK_DETAILS", "C2", "N", 1);
             loDb.Insert("FINSYS.CLIENT_BROK_DETAILS", "C4", "Y", 0);
             loDb.Insert("FINSYS.CLIENT_BROK_DETAILS", "C5", "Y", null);
-            string lcOutput = Path.Combine(loDb.gcFolder, "out");
-            string[] laFolders = { "", "/Backup", "/Cash", "/Deriv", "/RISK" };
-            foreach (string lcFolder in laFolders)
-            {
-                Directory.CreateDirectory(lcOutput + lcFolder);
-            }
+            string lcOutput = Output(loDb);
             ldclasslibrary loLdcommon = loDb.Context();
 
             DataTable loFiles = Run(loDb, "'C1', 'C2'", lcOutput, "cash.csv", loLdcommon);
@@ -51,6 +59,22 @@ namespace Ageing.Tests
                 laFiles.Select(lcFile => File.ReadAllText(lcOutput + lcFile).Replace(Environment.NewLine, "\n")));
             Assert.Equal(laFiles.Select(lcFile => lcOutput + lcFile + " 3 " + (lcFile.EndsWith("/Cash/cash.csv") || lcFile.EndsWith("/Deriv/der.csv") || lcFile.EndsWith("/RISK/cash.csv") ? 1 : 0)),
                 loDb.Values("SELECT FILE_NAME || ' ' || TOTAL_RECORDS || ' ' || FILE_RECORDS FROM USER_IMPORT_FILESSTAT ORDER BY IMPORT_ID"));
+        }
+
+        [Fact]
+        public void WritesStatusTwoToMainAndBackupWithBuyClientCodeAsId()
+        {
+            Database loDb = new Database();
+            loDb.Insert("FIN_CLI_MSTR", "K4", 2);
+            string lcOutput = Output(loDb);
+            string lcXml = loDb.Xml(gaColumns, new object[] { "K4", "400", "400" });
+            ldclasslibrary loLdcommon = loDb.Context();
+
+            new Ageingdetails().Sebiblocknewpurchase("K4", lcOutput, out _, loLdcommon, lcXml, "cash.csv", "der.csv", 0, new DateTime(2026, 12, 10));
+
+            Assert.Equal("Files generated successfully.", loLdcommon.gcErrormessage);
+            Assert.All(new[] { "/cash.csv", "/der.csv", "/Backup/cash.csv", "/Backup/der.csv" },
+                lcFile => Assert.Equal("\"400\",400,0" + Environment.NewLine, File.ReadAllText(lcOutput + lcFile)));
         }
 
         [Fact]
