@@ -145,18 +145,16 @@ namespace Ageing
                 // Fill gives loFilenames its columns, and the file-name rows added below are
                 // written into the val_data column of that layout. lccollage also goes to the
                 // error log, so a failure here records the query text.
-                lccollage = "select (select to_char(sysdate,'dd/mm/yyyy') val_data from dual) sysdate,(select ex_policy_num,hs_cover,open_ind,src_of_bus from hs_policies) a,(select sw_plc_pid_cde from hs_swpolicy b) b,(select hs_plc_pol_num from hs_prpolicy) c,(select PLC_POLICY_NUM from HS_PRVPOLICY) d,(select contract_num,plan_code from hs_inpolicy_whole) e,(select cst_club_num,cst_club_tpn from hs_members) st,(select hs_cst_first_name,hs_cst_surname,hs_cst_club_num,hs_cst_sys_cde,hs_cst_otr_name,hs_cst_sws_name from hs_customers  where hs_cst_cst_id = '0')f,(select cli_cde,cli_name,cli_nick_name,cli_typ_cde from hs_clients)g,(select premiums_write_to_date from hs_premwritten)h";
+                lccollage = "select to_char(sysdate,'dd/mm/yyyy') val_data from dual";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lccollage, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loFilenames);
 
-                // lcPath is joined to the name without a separator. GetTempPath already ends with
-                // one, but a caller-supplied folder needs a trailing backslash to place the file
-                // inside it. The stamp ddMMyyyyHHmmss is always 14 digits and is followed by the
-                // trimmed user id.
-                lcagfilename = lcPath + "Ag_file_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt";
+                // The files are made inside lcPath, with or without a trailing separator. The stamp
+                // ddMMyyyyHHmmss is always 14 digits and is followed by the trimmed user id.
+                lcagfilename = Path.Combine(lcPath, "Ag_file_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt");
                 loStreamWriter = new StreamWriter(lcagfilename);
-                lcexfilename = lcPath + "Ex_file_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt";
+                lcexfilename = Path.Combine(lcPath, "Ex_file_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt");
                 loStreamWriter1 = new StreamWriter(lcexfilename);
 
                 // The two names from the first pass become rows here, right after the query rows.
@@ -207,9 +205,9 @@ namespace Ageing
 
                 // The file2 prefix keeps these names apart from the first pair even when both
                 // pairs get the same timestamp second.
-                lcagfilename = lcPath + "Ag_file2_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt";
+                lcagfilename = Path.Combine(lcPath, "Ag_file2_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt");
                 loStreamWriter = new StreamWriter(lcagfilename);
-                lcexfilename = lcPath + "Ex_file2_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt";
+                lcexfilename = Path.Combine(lcPath, "Ex_file2_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + loLdcommon.gcUserid.Trim() + ".txt");
                 loStreamWriter1 = new StreamWriter(lcexfilename);
 
                 loFilerow = loFilenames.NewRow();

@@ -161,6 +161,8 @@ namespace Ageing
                     arramount = null;
                 }
 
+                loCommand?.Dispose();
+
                 if (myTrans != null)
                 {
                     myTrans.Commit();
@@ -192,7 +194,7 @@ namespace Ageing
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        lsline = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line") + 6));
+                        lsline = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line") + 5));
                     }
                 }
                 loLdcommon.gcErrormessage = Functionconstants.COMMONMSG_021 + ex.Message + Environment.NewLine + Functionconstants.COMMONMSG_010 + System.Reflection.MethodBase.GetCurrentMethod().Name + " in" + lsline;
@@ -205,7 +207,7 @@ namespace Ageing
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -67,7 +67,7 @@ namespace Ageing
 
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcSubbranchfilter = " branchcode in ( ";
+                                lcSubbranchfilter = " AND branchcode in ( ";
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
                                     lcSubbranchfilter = lcSubbranchfilter + " '" + SqlValue(loLdcommon.gaSubbranchho[i]) + "' ";
@@ -84,6 +84,12 @@ namespace Ageing
                                         }
                                     }
                                 }
+                                // A list that no blank entry ended is closed here; an empty one
+                                // matches no branch.
+                                if (!lcSubbranchfilter.EndsWith(")"))
+                                {
+                                    lcSubbranchfilter += loLdcommon.gaSubbranchho.Length == 0 ? "NULL)" : ")";
+                                }
                             }
                             else
                             {
@@ -95,50 +101,50 @@ namespace Ageing
                             if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 |
                                 loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1)
                             {
-                                lcSubbranchcodefilter += " branchcode in ( ";
+                                lcSubbranchcodefilter += " AND ( ";
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
                                     //FOr SubBrokers - Family code
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " -- Subho Login by Family AND (B.FAMILYHEAD = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " B.FAMILYHEAD = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
                                         //FOr SubBrokers - SubFamily code
-                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " -- SubBrokers by Subfamily  AND (B.SUBHEADCODE = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " B.SUBHEADCODE = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
                                         //-----Div
-                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " -- Subho Login by Dealer  AND (B.BRANCHCODE = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " B.BRANCHCODE = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
                                         //----As On Date
-                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " -- Subho Login by Dealer  AND (B.curbranchcode = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " B.curbranchcode = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
                                         //-----Div
-                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " -- Subho Login by Subtradername  AND (B.SUBTRADERNAME = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " B.SUBTRADERNAME = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
                                         //-----Div
-                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " -- Subho Login by Introducer   AND ( B.introducer = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " B.introducer = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                     }
                                     else
                                     {
                                         //----SB_GROUPCODE
-                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " -- Subho Login by Relationship   AND ( B.SB_GROUPCODE = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                        lcSubbranchcodefilter = lcSubbranchcodefilter + " B.SB_GROUPCODE = '" + SqlValue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                     }
 
                                     if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranchcodefilter += ",";
+                                            lcSubbranchcodefilter += " OR ";
                                         }
                                         else
                                         {
@@ -147,11 +153,15 @@ namespace Ageing
                                         }
                                     }
                                  }
+                                if (!lcSubbranchcodefilter.EndsWith(")"))
+                                {
+                                    lcSubbranchcodefilter += ")";
+                                }
                             }
                         }
                         else
                         {
-                            lcSubbranchfilter = "  DATADEALER = '" + SqlValue(loLdcommon.gcBranchcode) + "'";
+                            lcSubbranchfilter = "  AND DATADEALER = '" + SqlValue(loLdcommon.gcBranchcode) + "'";
                         }
                     }
                 }
@@ -197,7 +207,7 @@ namespace Ageing
                     DataTable ldataTable2 = new DataTable();
                     lcSqlstatement = string.Empty;
 
-                    lcSqlstatement += " SELECT DISTINCT(EXTRACT(YEAR FROM A.TRANSACTIONDATE)) AS TRANSACTIONDATE";
+                    lcSqlstatement += " SELECT DISTINCT(A.TRANSACTIONDATE) AS TRANSACTIONDATE";
                     lcSqlstatement += " FROM actlite.ACCDETAILS A";
                     lcSqlstatement += " LEFT OUTER JOIN account.ACCOUNT B ON A.FINANCIALYEAR = B.FINANCIALYEAR  AND A.FIRMNUMBER = B.FIRMNUMBER";
                     lcSqlstatement += "  ";
@@ -238,11 +248,11 @@ namespace Ageing
                 string lcDatacriteria;
                 if (tcDatacriteria.Trim() == "A")
                 {
-                    lcDatacriteria = "AND PAY>0 ";
+                    lcDatacriteria = "WHEN PAY>0 THEN PAY ELSE 0 ";
                 }
                 else
                 {
-                    lcDatacriteria = "AND (REC>0 OR PAY>0) ";
+                    lcDatacriteria = "WHEN (REC>0 OR PAY>0) THEN PAY ELSE 0 ";
                 }
 
                 switch (Math.Abs(tnAngleselection))
@@ -266,49 +276,49 @@ namespace Ageing
                             lcSqlstatement += "      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec0,\t ";
                             lcSqlstatement += "      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate7.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec1,\t ";
                             lcSqlstatement += "      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate8.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec2,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate9.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec3,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate10.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec4,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate11.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec5,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate12.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec6,\t ";
@@ -359,13 +369,13 @@ namespace Ageing
                             lcSqlstatement += "      FROM actlite.accdetails a inner join actlite.cntdetails b ON A.broker_exc = B.broker_exc AND a.instrumenttype = B.instrumenttype AND A.tradecode = B.tradecode " +
                                               "inner join account.account j ON a.firmnumber = j.firmnumber AND j.financialyear = B.financialyear " +
                                               "LEFT OUTER JOIN basexpressmain.SCRIPDETAILS D ON A.instrumenttype = D.instrumenttype AND A.broker_exc = D.broker_exc AND A.tradecode = D.tradecode " +
-                                              "WHERE date(A.TRANSACTIONDATE) <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter;
+                                              "WHERE to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter;
                             lcSqlstatement += "      and a.FINANCIALYEAR = " + loLdcommon.gnFinancialyear + "  ";
                             lcSqlstatement += lcQuickpickcriteria + tcMainstring + tcSubstring + lcSubbranchfilter + lcSubbranchcodefilter + "  ";
                             lcSqlstatement += "      AND SUBSTR(J.FIRMNUMBER,1,1) IN ('F','P') ";
                             lcSqlstatement += "      AND SUBSTR(B.BROKER_EXC,1,1) <> 'P' ";
                             lcSqlstatement += "      AND B.INSTRUMENTTYPE <> 'CASH' ";
-                            lcSqlstatement += "      AND nvl(B.BILLINGACCOUNT,'') <> ''\t ";
+                            lcSqlstatement += "      AND nvl(B.BILLINGACCOUNT, 'X') > ' '\t ";
                             lcSqlstatement += "      AND B.LEDGERAMOUNT <> 0\t ";
                             lcSqlstatement += "      AND B.LEDGERAMOUNT IS NOT NULL\t ";
                             lcSqlstatement += "      GROUP BY ";
@@ -375,7 +385,7 @@ namespace Ageing
                             lcSqlstatement += "D.SCRIPGROUP, ";
                             lcSqlstatement += "D.EXCHANGE, ";
                             lcSqlstatement += "D.SEGMENT, ";
-                            lcSqlstatement += "A.BROKER_EXC\t ";
+                            lcSqlstatement += "B.BROKER_EXC\t ";
                             lcSqlstatement += "  ";
                             lcSqlstatement += "   ";
                         }
@@ -397,49 +407,49 @@ namespace Ageing
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec0,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate7.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec1,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate8.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec2,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate9.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec3,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate10.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec4,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate11.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec5,\t ";
                             lcSqlstatement += "      \t      SUM(\t ";
 
                             lcSqlstatement += "            DECODE(SIGN(to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') - to_date('" + ldDate12.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                            lcSqlstatement += "                    ELSE REC\t ";
+                            lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t ";
                             lcSqlstatement += "                    END), 0)\t ";
                             lcSqlstatement += "            ) ";
                             lcSqlstatement += "AS rec6,\t ";
@@ -491,16 +501,16 @@ namespace Ageing
                             lcSqlstatement += "      FROM actlite.accdetails a inner join actlite.cntdetails b ON A.broker_exc = B.broker_exc AND a.instrumenttype = B.instrumenttype AND A.tradecode = B.tradecode " +
                                               "inner join account.account j ON a.firmnumber = j.firmnumber AND j.financialyear = B.financialyear " +
                                               "LEFT OUTER JOIN basexpressmain.SCRIPDETAILS D ON A.instrumenttype = D.instrumenttype AND A.broker_exc = D.broker_exc AND A.tradecode = D.tradecode " +
-                                              "WHERE date(A.TRANSACTIONDATE) <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter;
+                                              "WHERE to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter;
                             lcSqlstatement += "      and a.FINANCIALYEAR = " + loLdcommon.gnFinancialyear + "  ";
                             lcSqlstatement += lcQuickpickcriteria + tcMainstring + tcSubstring + lcSubbranchfilter + lcSubbranchcodefilter + "  ";
                             lcSqlstatement += "      AND SUBSTR(J.FIRMNUMBER,1,1) IN ('F','P')\t ";
                             lcSqlstatement += "      AND SUBSTR(B.BROKER_EXC,1,1) <> 'P'\t ";
                             lcSqlstatement += "      AND B.INSTRUMENTTYPE <> 'CASH'\t ";
-                            lcSqlstatement += "      AND nvl(B.BILLINGACCOUNT,'') <> ''  ";
+                            lcSqlstatement += "      AND nvl(B.BILLINGACCOUNT, 'X') > ' '  ";
                             lcSqlstatement += "      AND B.LEDGERAMOUNT <> 0\t ";
                             lcSqlstatement += "      AND B.LEDGERAMOUNT IS NOT NULL  ";
-                            lcSqlstatement += "      GROUP BY J.FIRMNUMBER, B.BILLINGACCOUNT, D.SCRIPCODE, D.SCRIPGROUP, D.EXCHANGE, D.SEGMENT, A.BROKER_EXC\t ";
+                            lcSqlstatement += "      GROUP BY J.FIRMNUMBER, B.BILLINGACCOUNT, D.SCRIPCODE, D.SCRIPGROUP, D.EXCHANGE, D.SEGMENT, B.BROKER_EXC\t ";
                         }
 
                         break;
@@ -520,7 +530,7 @@ namespace Ageing
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate7.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec1,\t ";
@@ -531,25 +541,25 @@ namespace Ageing
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS pay1,\t  ";
+                        lcSqlstatement += "      0 AS pay0, 0 AS pay2, 0 AS pay3, 0 AS pay4, 0 AS pay5,\t ";
                         lcSqlstatement += "      b.broker_exc  ";
 
                         lcSqlstatement += "      FROM actlite.ACCDETAILS A INNER JOIN actlite.CNTDETAILS B ON A.BROKER_EXC = B.BROKER_EXC AND A.INSTRUMENTTYPE = B.INSTRUMENTTYPE AND A.TRADECODE=B.TRADECODE " +
                                           "INNER JOIN account.account j ON a.firmnumber = j.firmnumber AND j.financialyear = B.financialyear " +
                                           "LEFT OUTER JOIN basexpressmain.SCRIPDETAILS C ON A.INSTRUMENTTYPE = C.INSTRUMENTTYPE AND A.BROKER_EXC = C.BROKER_EXC AND A.TRADECODE = C.TRADECODE " +
-                                          "WHERE date(A.TRANSACTIONDATE) <= TO_DATE('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter1;
+                                          "WHERE to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') <= TO_DATE('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter1;
                         lcSqlstatement += "      and a.FINANCIALYEAR = \t" + loLdcommon.gnFinancialyear + "  ";
                         lcSqlstatement += lcQuickpickcriteria + tcMainstring + tcSubstring + lcSubbranchfilter + lcSubbranchcodefilter + "  ";
                         lcSqlstatement += "      AND SUBSTR(J.FIRMNUMBER,1,1) IN ('F','P') AND SUBSTR(B.BROKER_EXC,1,1) <> 'P' AND nvl(B.INSTRUMENTTYPE, 'X') <> 'CASH' AND nvl(B.BILLINGACCOUNT, 'X') > ' ' ";
                         lcSqlstatement += "      AND B.LEDGERAMOUNT <> 0\t ";
                         lcSqlstatement += "      AND B.LEDGERAMOUNT IS NOT NULL  ";
+                        lcSqlstatement += "      GROUP BY A.FIRMNUMBER, B.BILLINGACCOUNT, C.SCRIPNAME, C.SCRIPGROUP, C.EXCHANGE, C.SEGMENT, B.BROKER_EXC ";
 
                         break;
                     case 3:
                         string lcSubfirmfilter3 = tnIgnorefirmnumber == 0 ? " AND J.FIRMNUMBER = '" + SqlValue(loLdcommon.gcFirmnumber) + "' " :
                                                 "  AND J.FIRMNUMBER " + tcFirmfilter.Replace("FIRMNUMBER", "J.FIRMNUMBER") + " ";
 
-                        lcSqlstatement += "      SELECT ";
-                        lcSqlstatement += "DATADEALER, \t";
                         lcSqlstatement += "   ";
                         lcSqlstatement += "    ";
                         lcSqlstatement += "     ";
@@ -578,49 +588,49 @@ namespace Ageing
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec0,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate7.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec1,\t ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate8.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec2,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate9.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec3,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate10.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec4,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate11.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec5,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate12.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec6,  ";
@@ -672,13 +682,14 @@ namespace Ageing
                         lcSqlstatement += "      FROM actlite.accdetails a inner join actlite.cntdetails b ON A.broker_exc = B.broker_exc AND a.instrumenttype = B.instrumenttype AND A.tradecode = B.tradecode " +
                                           "inner join account.account j ON a.firmnumber = j.firmnumber AND j.financialyear = B.financialyear " +
                                           "LEFT OUTER JOIN basexpressmain.SCRIPDETAILS D ON A.instrumenttype = D.instrumenttype AND A.broker_exc = D.broker_exc AND A.tradecode = D.tradecode " +
-                                          "WHERE date(A.TRANSACTIONDATE) <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter3;
+                                          "WHERE to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter3;
                         lcSqlstatement += "      and a.FINANCIALYEAR = " + loLdcommon.gnFinancialyear + "  ";
                         lcSqlstatement += lcQuickpickcriteria + tcMainstring + tcSubstring + lcSubbranchfilter + lcSubbranchcodefilter + "  ";
-                        lcSqlstatement += "      AND nvl(B.BILLINGACCOUNT,'') <> ''\t ";
+                        lcSqlstatement += "      AND nvl(B.BILLINGACCOUNT, 'X') > ' '\t ";
                         lcSqlstatement += "      AND B.LEDGERAMOUNT <> 0\t ";
                         lcSqlstatement += "  \t";
                         lcSqlstatement += "      AND B.LEDGERAMOUNT IS NOT NULL  ";
+                        lcSqlstatement += "      GROUP BY DATADEALER, J.FIRMNUMBER, B.BILLINGACCOUNT, D.SCRIPCODE, D.SCRIPGROUP, D.EXCHANGE, D.SEGMENT, B.BROKER_EXC ";
                         lcSqlstatement += "      UNION ALL ";
 
                         lcSqlstatement += "      SELECT ";
@@ -687,49 +698,49 @@ namespace Ageing
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec0,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate7.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec1,\t ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate8.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec2,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate9.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec3,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate10.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec4,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate11.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec5,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate12.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec6,  ";
@@ -781,7 +792,7 @@ namespace Ageing
                         lcSqlstatement += "      FROM actlite.accdetails a inner join actlite.cntdetails b ON A.broker_exc = B.broker_exc AND a.instrumenttype = B.instrumenttype AND A.tradecode = B.tradecode " +
                                           "inner join account.account j ON a.firmnumber = j.firmnumber AND j.financialyear = B.financialyear " +
                                           "LEFT OUTER JOIN basexpressmain.SCRIPDETAILS D ON A.instrumenttype = D.instrumenttype AND A.broker_exc = D.broker_exc AND A.tradecode = D.tradecode " +
-                                          "WHERE date(A.TRANSACTIONDATE) <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter3;
+                                          "WHERE to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter3;
                         lcSqlstatement += "      and a.FINANCIALYEAR = " + loLdcommon.gnFinancialyear + "  ";
                         lcSqlstatement += lcQuickpickcriteria + tcMainstring + tcSubstring + lcSubbranchfilter + lcSubbranchcodefilter + "  ";
                         lcSqlstatement += "      AND SUBSTR(J.FIRMNUMBER,1,1) IN ('F','P')\t  ";
@@ -790,6 +801,7 @@ namespace Ageing
                         lcSqlstatement += "      AND B.INSTRUMENTTYPE <> 'CASH'  \t";
                         lcSqlstatement += "      AND B.LEDGERAMOUNT <> 0  \t";
                         lcSqlstatement += "      AND B.LEDGERAMOUNT IS NOT NULL  \t";
+                        lcSqlstatement += "      GROUP BY DATADEALER, J.FIRMNUMBER, B.BILLINGACCOUNT, D.SCRIPCODE, D.SCRIPGROUP, D.EXCHANGE, D.SEGMENT, B.BROKER_EXC ";
                         lcSqlstatement += "      UNION ALL ";
 
                         lcSqlstatement += "      SELECT ";
@@ -798,49 +810,49 @@ namespace Ageing
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec0,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate7.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec1,\t ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate8.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec2,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate9.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec3,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate10.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec4,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate11.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec5,  ";
                         lcSqlstatement += "      SUM(\t  ";
 
                         lcSqlstatement += "            DECODE(SIGN(TO_DATE(A.TRANSACTIONDATE, 'DD/MM/YYYY') - TO_DATE('" + ldDate12.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')),  -1, (CASE\t ";
-                        lcSqlstatement += "                    ELSE REC\t  ";
+                        lcSqlstatement += "                    WHEN REC IS NULL THEN 0 ELSE REC\t  ";
                         lcSqlstatement += "                    END), 0)\t  ";
                         lcSqlstatement += "            )\t ";
                         lcSqlstatement += "AS rec6,  ";
@@ -892,7 +904,7 @@ namespace Ageing
                         lcSqlstatement += "      FROM actlite.accdetails a inner join actlite.cntdetails b ON A.broker_exc = B.broker_exc AND a.instrumenttype = B.instrumenttype AND A.tradecode = B.tradecode " +
                                           "inner join account.account j ON a.firmnumber = j.firmnumber AND j.financialyear = B.financialyear " +
                                           "LEFT OUTER JOIN basexpressmain.SCRIPDETAILS D ON A.instrumenttype = D.instrumenttype AND A.broker_exc = D.broker_exc AND A.tradecode = D.tradecode " +
-                                          "WHERE date(A.TRANSACTIONDATE) <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter3;
+                                          "WHERE to_date(A.TRANSACTIONDATE,'DD/MM/YYYY') <= to_date('" + ldDate.ToString("dd/MMM/yyyy") + "', 'DD/MM/YYYY')  " + lcSubfirmfilter3;
                         lcSqlstatement += "      and a.FINANCIALYEAR = " + loLdcommon.gnFinancialyear + "  ";
                         lcSqlstatement += lcQuickpickcriteria + tcMainstring + tcSubstring + lcSubbranchfilter + lcSubbranchcodefilter + "  ";
                         lcSqlstatement += "      AND SUBSTR(J.FIRMNUMBER,1,1) IN ('F','P')\t  ";
@@ -913,14 +925,16 @@ namespace Ageing
                         lcSqlstatement += "D.SCRIPGROUP, ";
                         lcSqlstatement += "D.EXCHANGE, ";
                         lcSqlstatement += "D.SEGMENT, ";
-                        lcSqlstatement += "A.BROKER_EXC\t ";
+                        lcSqlstatement += "B.BROKER_EXC\t ";
 
                         break;
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loDatatable);
-                loDatatable.PrimaryKey = ( new DataColumn[] { loDatatable.Columns["BILLINGACCOUNT"] });
+                // PAYTOTAL follows the pay columns as the loop below changes them. An account has a
+                // row for each scrip, so the table has no key.
+                loDatatable.Columns.Add("PAYTOTAL", typeof(double), "PAY0+PAY1+PAY2+PAY3+PAY4+PAY5");
 
 
                 int lnRow = 0;
@@ -1282,7 +1296,7 @@ namespace Ageing
                 {
                     if (loStack.GetFrame(1).GetMethod().Name.ToString().ToUpper().Trim() != "DEBTOVERVIEWSEBI")
                     {
-                        loLdcommon.moDataadapter.Dispose();
+                        loLdcommon.moDataadapter?.Dispose();
                         loLdcommon.moDataadapter = null;
                         loLdcommon.gcConn.Dispose();
                         loLdcommon.gcConn = null;

@@ -49,13 +49,13 @@ namespace Ageing
                             int lnX = 0;
                             if (loLdcommon.gaSubbranchho.Length > 75 && loLdcommon.gnIndividuallogin != 1)
                             {
-                                lcGsm = "SELECT TRANS_NO FROM GSMASTER ";
+                                lcGsm = "AND CM.INTRODUCER IN (SELECT TRANS_NO FROM GSMASTER ";
                                 lcGsm = lcGsm + "WHERE FIRM_NO = '" + loLdcommon.gcFirmnumber + "' AND INTRODUCER = '" + loLdcommon.gcUserid + "' ";
-                                lcGsm = lcGsm + " UNION SELECT FROM_EMP FROM TEMPCLIENTADDITIONALDATA WHERE END_DATE IS NULL ";
+                                lcGsm = lcGsm + " UNION SELECT FROM_EMP FROM TEMPCLIENTADDITIONALDATA WHERE END_DATE IS NULL) ";
                             }
                             else
                             {
-                                lcGsm = "SELECT BRANCH_CODE FROM BRANCHES WHERE (";
+                                lcGsm = "AND CM.BRANCH_CODE IN (SELECT BRANCH_CODE FROM BRANCHES WHERE (";
                                 lnX = 0;
                                 for (lnX = 0; lnX <= loLdcommon.gaSubbranchho.Length - 1; lnX++)
                                 {
@@ -73,6 +73,12 @@ namespace Ageing
                                         }
                                     }
                                 }
+                                // A list that no blank entry ended is closed here, then the IN.
+                                if (!lcGsm.EndsWith(")"))
+                                {
+                                    lcGsm = lcGsm + ")";
+                                }
+                                lcGsm = lcGsm + ")";
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
@@ -121,11 +127,15 @@ namespace Ageing
                                         }
                                     }
                                 }
+                                if (!lcsubs.EndsWith(")"))
+                                {
+                                    lcsubs = lcsubs + ")";
+                                }
                             }
                         }
                         else
                         {
-                            lcGsm = "and introducer IN (select gs.TRANS_NO from gsmaster gs start with gs.TRANS_NO = '" + loLdcommon.gcBranchcode + "' ";
+                            lcGsm = "and introducer IN (select gs.TRANS_NO from gsmaster gs start with gs.TRANS_NO = '" + loLdcommon.gcBranchcode + "' connect by nocycle prior gs.TRANS_NO = gs.INTRODUCER) ";
                         }
                     }
                 }
@@ -210,7 +220,7 @@ namespace Ageing
                     int lnFin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld10thclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld10thday = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -250,7 +260,7 @@ namespace Ageing
                     int lntFin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ldcashclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ldCashpayin = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -280,7 +290,7 @@ namespace Ageing
                     int lnEin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ldFCEpayin = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ldFcepayin = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -319,7 +329,7 @@ namespace Ageing
                     int lnFortyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld21thclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld21thday = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -348,7 +358,7 @@ namespace Ageing
                     int lnFifin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld37thclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld37thday = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -387,7 +397,7 @@ namespace Ageing
                     int lnSfin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld38thclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld55thday = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -416,7 +426,7 @@ namespace Ageing
                     int lnEightyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld61dayclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld61day = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -455,7 +465,7 @@ namespace Ageing
                     int lnNinetyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld76dayclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld76day = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -483,7 +493,7 @@ namespace Ageing
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
                     int lnOnetwentyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld91dayclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld91day = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -521,7 +531,7 @@ namespace Ageing
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
                     int lnOnefiftyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld121dayclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld121day = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -549,7 +559,7 @@ namespace Ageing
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
                     int lnOnefiftyyyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld151dayclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld151day = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -587,7 +597,7 @@ namespace Ageing
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
                     int lnOnesed = loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
-                    if (ldtblweeking.Rows.Count != 0)
+                    if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
                         ld181dayclosed = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]).AddDays(1);
                         ld181day = Convert.ToDateTime(ldtblweeking.Rows[0]["BRD_DATE"]);
@@ -685,6 +695,7 @@ namespace Ageing
                 lcQry = lcQry + " SELECT BSAD.CLIENT_CODE, BSAD.EXCHANGE_ID, BSAD.DELV_OUT, BSAD.TRANS_DATE, ";
                 lcQry = lcQry + " BSAD.BILL_DATE, BSAD.MARKETAMOUNT, BSAD.BILL_QTY, BSAD.PARTY_TYPE, ";
                 lcQry = lcQry + " BSAD.BILL_TAG, BSAD.BILL_NO, BSAD.BILL_RATE ";
+                lcQry = lcQry + " FROM BSAD ";
                 lcQry = lcQry + " WHERE BSAD.CLIENT_CODE IS NOT NULL ";
                 lcQry = lcQry + " AND BSAD.CHQ_STATUS <> 'C' ";
                 lcQry = lcQry + " AND BSAD.EXCHANGE_ID IS NOT NULL ";
@@ -694,19 +705,19 @@ namespace Ageing
                 lcQry = lcQry + " SELECT BSAD.CLIENT_CODE, BSAD.EXCHANGE_ID, BSAD.DELV_OUT, ";
                 lcQry = lcQry + " BSAD.TRANS_DATE, BSAD.BILL_DATE, ";
                 lcQry = lcQry + " BSAD.MARKETAMOUNT, BSAD.BILL_QTY, ";
-                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO ";
+                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO, BSAD.BILL_RATE ";
                 lcQry = lcQry + " FROM BSAD ";
                 lcQry = lcQry + " WHERE BSAD.EXCHANGE_ID LIKE 'N%' ";
                 lcQry = lcQry + " UNION ";
-                lcQry = lcQry + " BSAD.TRANS_DATE, BSAD.BILL_DATE, ";
+                lcQry = lcQry + " SELECT BSAD.CLIENT_CODE, BSAD.EXCHANGE_ID, BSAD.DELV_OUT, BSAD.TRANS_DATE, BSAD.BILL_DATE, ";
                 lcQry = lcQry + " BSAD.MARKETAMOUNT, BSAD.BILL_QTY, ";
-                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO ";
+                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO, BSAD.BILL_RATE ";
                 lcQry = lcQry + " FROM BSAD ";
                 lcQry = lcQry + " WHERE BSAD.EXCHANGE_ID LIKE 'B%' ";
                 lcQry = lcQry + " AND BSAD.TRANS_TYPE IN ('1','5','57','A','72','T','16','V') ";
                 lcQry = lcQry + " AND BSAD.TRANS_DATE >= TO_DATE('01-APR-2006','DD-MON-YYYY') ";
                 lcQry = lcQry + " AND BSAD.TRANS_TYPE NOT IN ('U','R') ";
-                lcQry = lcQry + " WHERE BSAD.CLIENT_CODE IS NOT NULL ";
+                lcQry = lcQry + " AND BSAD.CLIENT_CODE IS NOT NULL ";
                 lcQry = lcQry + " AND BSAD.CHQ_STATUS <> 'C' ";
                 if (tnonlyReconciledentries == 0)
                 {
@@ -725,18 +736,17 @@ namespace Ageing
                     lcQry = lcQry + " AND BSAD.EXCHANGE_ID NOT LIKE 'N%' ";
                 }
                 lcQry = lcQry + " AND BSAD.EXCHANGE_ID NOT LIKE 'B%' ";
-                lcQry = lcQry + " ), ";
                 lcQry = lcQry + " UNION ALL ";
                 lcQry = lcQry + " SELECT BSAD.CLIENT_CODE, BSAD.EXCHANGE_ID, BSAD.DELV_OUT, ";
                 lcQry = lcQry + " BSAD.TRANS_DATE, BSAD.BILL_DATE, ";
                 lcQry = lcQry + " (BSAD.MARKETAMOUNT * -1) AS MARKETAMOUNT, BSAD.BILL_QTY, ";
-                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO ";
+                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO, BSAD.BILL_RATE ";
                 lcQry = lcQry + " FROM BSAD ";
                 lcQry = lcQry + " WHERE BSAD.EXCHANGE_ID LIKE 'N%' ";
                 lcQry = lcQry + " UNION ";
-                lcQry = lcQry + " BSAD.TRANS_DATE, BSAD.BILL_DATE, ";
+                lcQry = lcQry + " SELECT BSAD.CLIENT_CODE, BSAD.EXCHANGE_ID, BSAD.DELV_OUT, BSAD.TRANS_DATE, BSAD.BILL_DATE, ";
                 lcQry = lcQry + " (BSAD.MARKETAMOUNT * -1) AS MARKETAMOUNT, BSAD.BILL_QTY, ";
-                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO ";
+                lcQry = lcQry + " BSAD.PARTY_TYPE, BSAD.BILL_TAG, BSAD.BILL_NO, BSAD.BILL_RATE ";
                 lcQry = lcQry + " FROM BSAD ";
                 lcQry = lcQry + " WHERE BSAD.EXCHANGE_ID LIKE 'C%' ";
                 lcQry = lcQry + " AND BSAD.PARTY_TYPE IN ('P','PS','IS','CS','CZ','CB','FS','H','HS','OS','IZ','IH') ";
@@ -773,34 +783,29 @@ namespace Ageing
                 lcQry = lcQry + " BSAG.BILL_QTY AS TOTALQTY, ";
                 lcQry = lcQry + " BSAG.BILL_DATE, ";
                 lcQry = lcQry + " SUM(CASE WHEN BSAD.BILL_DATE ";
-                lcQry = lcQry + " >= TO_DATE('" + ldSebidate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') THEN ";
+                lcQry = lcQry + " >= TO_DATE('" + ldSebidate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                lcQry = lcQry + " AND BSAD.PARTY_TYPE IN ('C','S','4','A','8','K') THEN ";
                 lcQry = lcQry + " BSAD.MARKETAMOUNT ELSE 0 END) ";
-                lcQry = lcQry + " AND BSAD.PARTY_TYPE IN ('C','S','4','A','8','K') ";
                 lcQry = lcQry + " AS AMT_CURRENT, ";
-                lcQry = lcQry + " AS AMT_FUTURE, ";
                 lcQry = lcQry + " SUM(CASE WHEN BSAD.BILL_DATE ";
-                lcQry = lcQry + " >= TO_DATE('" + ld10thclosed.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') THEN ";
-                lcQry = lcQry + " BSAD.MARKETAMOUNT ELSE 0 END) ";
+                lcQry = lcQry + " >= TO_DATE('" + ld10thclosed.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                 lcQry = lcQry + " AND BSAD.PARTY_TYPE IN ('C','S','4','A','8','K') ";
-                lcQry = lcQry + " AND BSAD.BILL_QTY <> 0 ";
+                lcQry = lcQry + " AND BSAD.BILL_QTY <> 0 THEN ";
+                lcQry = lcQry + " BSAD.MARKETAMOUNT ELSE 0 END) ";
                 lcQry = lcQry + " AS AMT_FO, ";
                 lcQry = lcQry + " SUM(CASE WHEN BSAD.BILL_DATE ";
-                lcQry = lcQry + " >= TO_DATE('" + ldcashclosed.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') THEN ";
-                lcQry = lcQry + " BSAD.MARKETAMOUNT ELSE 0 END) ";
+                lcQry = lcQry + " >= TO_DATE('" + ldcashclosed.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                 lcQry = lcQry + " AND BSAD.PARTY_TYPE IN ('C','S','4','A','8','K') ";
-                lcQry = lcQry + " AND BSAD.BILL_QTY <> 0 ";
+                lcQry = lcQry + " AND BSAD.BILL_QTY <> 0 THEN ";
+                lcQry = lcQry + " BSAD.MARKETAMOUNT ELSE 0 END) ";
                 lcQry = lcQry + " AS AMT_CASH, ";
                 lcQry = lcQry + " SUM(CASE WHEN BSAD.BILL_DATE ";
                 lcQry = lcQry + " <= TO_DATE('" + ld10thday.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') THEN ";
                 lcQry = lcQry + " BSAD.BILL_QTY ELSE 0 END) ";
-                lcQry = lcQry + " AS QTY_DUE, ";
-                lcQry = lcQry + " ), ";
                 lcQry = lcQry + " AS QTY_FO, ";
                 lcQry = lcQry + " SUM(CASE WHEN BSAD.BILL_DATE ";
                 lcQry = lcQry + " <= TO_DATE('" + ldCashpayin.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') THEN ";
                 lcQry = lcQry + " BSAD.BILL_QTY ELSE 0 END) ";
-                lcQry = lcQry + " AS QTY_DUE, ";
-                lcQry = lcQry + " AS AMT_CURRENT, ";
                 lcQry = lcQry + " AS QTY_CASH ";
                 lcQry = lcQry + " FROM BSAG ";
                 lcQry = lcQry + " INNER JOIN BSAD ON BSAD.CLIENT_CODE = BSAG.CLIENT_CODE AND BSAD.EXCHANGE_ID = BSAG.EXCHANGE_ID ";
@@ -829,35 +834,30 @@ namespace Ageing
                 lcQry = lcQry + " AND HOLD.LENT = '0' ";
                 lcQry = lcQry + " AND HOLD.BORROWED = '0' ";
                 lcQry = lcQry + " AND HOLD.CUSPA = '0' ";
+                lcQry = lcQry + " AND HOLD.FIRM_NO = '" + loLdcommon.gcFirmnumber + "' ";
                 lcQry = lcQry + " AND ( ";
                 lcQry = lcQry + " HOLD.CATEGORY = 'A' OR ";
-                lcQry = lcQry + " ELSE 0 END) + ";
                 lcQry = lcQry + " HOLD.CATEGORY = 'B' OR ";
                 lcQry = lcQry + " HOLD.CATEGORY = 'C' OR ";
                 lcQry = lcQry + " HOLD.CATEGORY = 'D' OR ";
                 lcQry = lcQry + " HOLD.CATEGORY = 'E' ";
                 lcQry = lcQry + " ) AND ( ";
                 lcQry = lcQry + " HOLD.SEGMENT IS NOT NULL ";
-                lcQry = lcQry + " ELSE 0 END) + ";
                 lcQry = lcQry + " OR HOLD.SEGMENT IS NULL ) ";
-                lcQry = lcQry + " GROUP BY BSAD.CLIENT_CODE ";
+                lcQry = lcQry + " GROUP BY HOLD.CLIENT_CODE ";
                 lcQry = lcQry + " , HOLD.ISIN ";
-                lcQry = lcQry + " ELSE 0 END) + ";
                 lcQry = lcQry + " HAVING SUM(HOLD.QTY) <> 0 ";
                 lcQry = lcQry + " AND SUM(HOLD.QTY * HOLD.CLOSE_RATE) <> 0 ";
                 lcQry = lcQry + " AND COUNT(*) > 0 ";
                 lcQry = lcQry + " AND MAX(HOLD.QTY) IS NOT NULL ";
                 lcQry = lcQry + " AND MIN(HOLD.QTY) IS NOT NULL ";
                 lcQry = lcQry + " AND MAX(HOLD.CLOSE_RATE) IS NOT NULL ";
-                lcQry = lcQry + " ELSE 0 END) + ";
                 lcQry = lcQry + " AND MIN(HOLD.CLOSE_RATE) IS NOT NULL ";
                 lcQry = lcQry + " AND MAX(HOLD.ISIN) IS NOT NULL ";
                 lcQry = lcQry + " AND MAX(HOLD.CLIENT_CODE) IS NOT NULL ";
-                lcQry = lcQry + " AND HOLD.FIRM_NO = '" + loLdcommon.gcFirmnumber + "' ";
                 lcQry = lcQry + " ), BSHC AS ( ";
                 lcQry = lcQry + " SELECT HC.ISIN, HC.HAIRCUT_PER, ";
                 lcQry = lcQry + " HC.VAR_MARGIN, HC.ELM_MARGIN ";
-                lcQry = lcQry + " ) ";
                 lcQry = lcQry + " FROM HAIRCUT_MASTER HC ";
                 lcQry = lcQry + " WHERE HC.ISIN IS NOT NULL ";
                 lcQry = lcQry + " AND HC.HAIRCUT_PER IS NOT NULL ";
@@ -924,7 +924,7 @@ namespace Ageing
                     lcQry = lcQry + " AND SE.CYCLE_DAYS = 1 ";
                 }
                 lcQry = lcQry + " AND SE.FIRM_NO = '" + loLdcommon.gcFirmnumber + "' ";
-                lcQry = lcQry + " AND SE.DP_CODE = :pDpcode AND SE.DP_ID = :pDpid ) ";
+                lcQry = lcQry + " AND SE.DP_CODE = :pDpcode AND SE.DP_ID = :pDpid ";
                 lcQry = lcQry + " AND SE.PAYIN_DATE < TO_DATE('" + ldSebidate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                 lcQry = lcQry + " GROUP BY SE.CLIENT_CODE, SE.ISIN, SE.SETTLEMENT_NO ";
                 lcQry = lcQry + " ), BSMG AS ( ";
@@ -956,8 +956,7 @@ namespace Ageing
                 lcQry = lcQry + " SUM(MG.TOTAL_MARGIN) AS TOTAL_MARGIN, ";
                 lcQry = lcQry + " SUM(MG.MARGIN_COLLECTED) AS MARGIN_COLLECTED ";
                 lcQry = lcQry + " FROM MARGIN_STATEMENT MG ";
-                lcQry = lcQry + " GROUP BY BSAD.CLIENT_CODE ";
-                lcQry = lcQry + " , MG.CLIENT_CODE ";
+                lcQry = lcQry + " GROUP BY MG.CLIENT_CODE ";
                 lcQry = lcQry + " ), BSLD AS ( ";
                 lcQry = lcQry + " SELECT LD.CLIENT_CODE, ";
                 lcQry = lcQry + " SUM(LD.DEBIT - LD.CREDIT) AS LEDGER_BAL, ";
@@ -1100,6 +1099,7 @@ namespace Ageing
                 lcQry = lcQry + " AND BSSE.ISIN = BSDP.ISIN ";
                 lcQry = lcQry + " AND BSSE.SETTLEMENT_NO IS NOT NULL ";
                 lcQry = lcQry + " WHERE CM.CLOSED = '0' AND CM.FIRM_NO = '" + loLdcommon.gcFirmnumber + "' ";
+                lcQry = lcQry + " " + lcGsm + " " + lcsubs + " ";
                 lcQry = lcQry + " AND CM.CLIENT_CODE IS NOT NULL ";
                 lcQry = lcQry + " AND BSBK.CLIENT_CODE IS NOT NULL ";
                 lcQry = lcQry + " AND CM.BRANCH_CODE IN (SELECT BRANCH_CODE FROM BRANCHES WHERE FIRM_NO = '" + loLdcommon.gcFirmnumber + "' ";
@@ -1115,7 +1115,6 @@ namespace Ageing
                 lcQry = lcQry + " AND BSBK.AMT_FO IS NOT NULL ";
                 lcQry = lcQry + " AND BSBK.AMT_CASH IS NOT NULL ";
                 lcQry = lcQry + " AND BSBK.QTY_FO IS NOT NULL ";
-                lcQry = lcQry + " ) ";
                 lcQry = lcQry + " AND BSBK.QTY_CASH IS NOT NULL ";
                 lcQry = lcQry + " ORDER BY BSBK.DELV_OUT, BSBK.EXCHANGE_ID, BSBK.CLIENT_CODE, BSBK.BILL_DATE ";
                 OracleCommand loMaincommand = new OracleCommand(lcQry, loLdcommon.gcConn);
@@ -1124,6 +1123,7 @@ namespace Ageing
                 loMaincommand.Parameters.Add("pDpid", (object)tcBeneficiarydpid ?? DBNull.Value);
                 loLdcommon.moDataadapter = new OracleDataAdapter(loMaincommand);
                 loLdcommon.moDataadapter.Fill(ldtbl);
+                loMaincommand.Dispose();
 
                 tblSettlepick = new DataTable();
                 lcQry = string.Empty;
@@ -1200,7 +1200,7 @@ namespace Ageing
 
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -43,7 +43,7 @@ namespace Ageing
                     }
                     return null;
                 }
-                string lcsebibranch = "";
+                string lcsebibranch = "1 = 1";
                 string lcSubbrok = string.Empty;
                 bool Workingbranch = false;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "H")
@@ -56,10 +56,10 @@ namespace Ageing
                             int i = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1) //For individual Group Login
                             {
-                                lcsebibranch = "'H";
+                                lcsebibranch = "BROKCODE IN ('H";
                                 for (i = 0; i < loLdcommon.gaSubbranchho.Length; i++)
                                 {
-                                    lcsebibranch += loLdcommon.gaSubbranchho[i].Replace("'", "''") + "','H";
+                                    lcsebibranch += loLdcommon.gaSubbranchho[i].Replace("'", "''");
                                     if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
@@ -68,10 +68,15 @@ namespace Ageing
                                         }
                                         else
                                         {
-                                            lcsebibranch += "'";
+                                            lcsebibranch += "')";
                                             break;
                                         }
                                     }
+                                }
+                                // A list that no blank entry ended is closed here.
+                                if (!lcsebibranch.EndsWith(")"))
+                                {
+                                    lcsebibranch += "')";
                                 }
                             }
                             else
@@ -83,49 +88,53 @@ namespace Ageing
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 i = 0;
-                                lcSubbrok += "BROKCODE IN (";
+                                lcSubbrok += " AND (";
                                 for (i = 0; i < loLdcommon.gaSubbranchcode.Length; i++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcSubbrok = lcSubbrok + "SUBBROKERCODE = '" + loLdcommon.gaSubbranchcode[i] + "',";
+                                        lcSubbrok = lcSubbrok + "SUBBROKERCODE = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubbrok = lcSubbrok + "SUBFAMILYCODE = '" + loLdcommon.gaSubbranchcode[i] + "',";
+                                        lcSubbrok = lcSubbrok + "SUBFAMILYCODE = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcSubbrok = lcSubbrok + "DEALERCODE = '" + loLdcommon.gaSubbranchcode[i] + "',";
+                                        lcSubbrok = lcSubbrok + "DEALERCODE = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcSubbrok = lcSubbrok + "CURDEALERCODE = '" + loLdcommon.gaSubbranchcode[i] + "',";
+                                        lcSubbrok = lcSubbrok + "CURDEALERCODE = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubbrok = lcSubbrok + "TEAMLEADERCODE = '" + loLdcommon.gaSubbranchcode[i] + "',";
+                                        lcSubbrok = lcSubbrok + "TEAMLEADERCODE = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcSubbrok = lcSubbrok + "INRTODUCERCODE = '" + loLdcommon.gaSubbranchcode[i] + "',";
+                                        lcSubbrok = lcSubbrok + "INRTODUCERCODE = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     }
                                     else
                                     {
-                                        lcSubbrok = lcSubbrok + "RELATIONSHIPCODE = '" + loLdcommon.gaSubbranchcode[i] + "',";
+                                        lcSubbrok = lcSubbrok + "RELATIONSHIPCODE = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     }        
                                     if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbrok += "','";
+                                            lcSubbrok += "OR ";
                                         }
                                         else
                                         {
-                                            lcSubbrok += "'";
+                                            lcSubbrok += ")";
                                             break;
                                         }
                                     }
+                                }
+                                if (!lcSubbrok.EndsWith(")"))
+                                {
+                                    lcSubbrok += ")";
                                 }
                             }
                         }
@@ -229,7 +238,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int FOcount = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         fday_1 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_1 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -257,7 +266,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     FOcount = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         fday_2 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_2 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -284,7 +293,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_3_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_3 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -311,7 +320,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_4_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_4 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -338,7 +347,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_5_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_5 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -365,7 +374,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int count6 = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_6_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_6 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -391,7 +400,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int count7 = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_7_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_7 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -418,7 +427,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int count8 = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_8_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_8 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -445,7 +454,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int count9 = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_9_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_9 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -472,7 +481,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int count10 = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_10_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_10 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -499,7 +508,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int count11 = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_11_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_11 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -526,7 +535,7 @@ namespace Ageing
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
                     int count12 = loLdcommon.moDataadapter.Fill(Fromdate);
-                    if (Fromdate.Rows.Count != 0)
+                    if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         DateTime tday_12_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_12 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
@@ -612,11 +621,11 @@ namespace Ageing
                 string lcRelationship = string.Empty;
                 if (tnEntirebranch == 0)
                 {
-                    lcRelationship += "  AND BROKERCODE = '" + tcBranchcode.Replace("'", "''").Replace(",", "','") + "'";
+                    lcRelationship += "  AND BROKERCODE IN ('" + tcBranchcode.Replace("'", "''").Replace(",", "','") + "')";
                 }
                 if (tnEntireproduct == 0)
                 {
-                    tcRelXNSEBROK = "AND P.PRODCODE = '" + tcProductcode.Replace("'", "''").Replace(",", "','") + "' ";
+                    tcRelXNSEBROK = "AND P.PRODCODE IN ('" + tcProductcode.Replace("'", "''").Replace(",", "','") + "') ";
                 }
                 lcCommandText = string.Empty;
                 lcCommandText = "";
@@ -632,17 +641,19 @@ namespace Ageing
                 lcCommandText += "   AND R.CLIENTCODE NOT IN ('*LDF*','LDF') ";
                 lcCommandText += lcRelationship;
                 lcCommandText += tcRelXNSEBROK;
+                lcCommandText += lcSubbrok;
                 lcCommandText += "   AND (R.DELFLAG <> 'Y' OR R.DELDATE >=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy') OR R.DELDATE IS NULL) ";
                 lcCommandText += "   AND R.FIRMNUMBER = :FIRMNUMBER AND P.FIRMNUMBER = :FIRMNUMBER";
                 loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
 
                 int lncount = loLdcommon.moDataadapter.Fill(tbldata);
+                tbldata.Columns.Add("TCFROMTO");
 
                 tblSettlepick = new DataTable();
                 lcCommandText = string.Empty;
                 lcCommandText += "   SELECT BROKERCODE, F.FROMDATE||' to '||NVL(T.TODATE,'')||' * Downgrade to '||LDF.FETCH_CUSPA_PARA (12, 4, 1, BROKERCODE, P.PRODTYPE, CONTRACTNUMBER,";
                 lcCommandText += "           CLIENTCODE,RELEASENUMBER,NVL(LDF.FETCH_CUSPA_PARA(12,2,2,BROKERCODE, P.PRODTYPE,CONTRACTNUMBER,CLIENTCODE,RELEASENUMBER,F.FROMDATE), ";
-                lcCommandText += "           (SELECT TO_CHAR(effdate,'dd-Mon-yy') FROM XNSEBROK WHERE ACLINK='C' AND BROKCODE=P.BROKERCODE AND INVESTORCODE=CLIENTCODE AND FIRMNUMBER = :FIRMNUMBER)), NVL(T.TODATE,'') ||' to ' ||'{*}'  PAYOUTCYCLECODE, ";
+                lcCommandText += "           (SELECT TO_CHAR(effdate,'dd-Mon-yy') FROM XNSEBROK WHERE ACLINK='C' AND BROKCODE=P.BROKERCODE AND INVESTORCODE=CLIENTCODE AND FIRMNUMBER = :FIRMNUMBER))), NVL(T.TODATE,'') ||' to ' ||'{*}'  PAYOUTCYCLECODE, ";
                 lcCommandText += "           LDF.FETCH_CUSPA_PARA(3,1,0,BROKERCODE,P.PRODTYPE,CONTRACTNUMBER,CLIENTCODE,RELEASENUMBER,F.FROMDATE) PAYOUTCYCLECODE_PREV,P.FIRMNUMBER ";
                 lcCommandText += "   FROM LDEBPRODUCT1 P, XNSEBROK R, LDEBPRODUCTFROMTO F LEFT OUTER JOIN LDEBPRODUCTFROMTO T ON F.FIRMNUMBER=T.FIRMNUMBER AND F.PRODTYPE=T.PRODTYPE AND F.PRODCODE=T.PRODCODE AND F.CONTRACTNUMBER=T.CONTRACTNUMBER AND ";
                 lcCommandText += "           F.RELEASENUMBER=T.RELEASENUMBER AND F.EDITNUMBER=T.EDITNUMBER AND F.PARATYPE=T.PARATYPE AND F.PARACODE=T.PARACODE AND T.FROMDATE=CASE WHEN T.EDITNUMBER=1 THEN T.FROMDATE ELSE F.TODATE+1 END ";
@@ -653,6 +664,7 @@ namespace Ageing
                 lcCommandText += "   AND R.CLIENTCODE NOT IN ('*LDF*','LDF') ";
                 lcCommandText += tcRelXNSEBROK;
                 lcCommandText += lcRelationship;
+                lcCommandText += lcSubbrok;
                 lcCommandText += "   AND (R.DELFLAG <> 'Y' OR R.DELDATE >=TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy') OR R.DELDATE IS NULL) ";
                 lcCommandText += "   AND R.FIRMNUMBER = :FIRMNUMBER AND P.FIRMNUMBER = :FIRMNUMBER AND F.FIRMNUMBER = :FIRMNUMBER";
 
@@ -725,7 +737,7 @@ namespace Ageing
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -735,6 +747,8 @@ namespace Ageing
 
         private static OracleDataAdapter BindSessionParameters(OracleDataAdapter toAdapter, ldclasslibrary toLdcommon)
         {
+            // The adapter of the previous query is released before the caller replaces it.
+            toLdcommon.moDataadapter?.Dispose();
             OracleCommand loCommand = toAdapter.SelectCommand;
             loCommand.BindByName = true;
             if (loCommand.CommandText.Contains(":FIRMNUMBER"))

@@ -154,6 +154,12 @@ namespace Ageing
                     }
                 }
 
+                // The passes below write to these four subfolders, so any that is missing is made.
+                foreach (var lcSubfolder in new[] { "/Backup", "/Cash", "/Deriv", "/RISK" })
+                {
+                    Directory.CreateDirectory(lcSeparator + lcSubfolder);
+                }
+
                 //start of calculation filenames and directories
                 //Create raw text filename and path
                 string lcFilenameandPathCash = lcSeparator + @"/" + tcBlockcashfile;
@@ -473,10 +479,9 @@ namespace Ageing
                 {
                     if (Regex.Match(e.StackTrace, "ig.cs:line ").Index > 0)
                     {
-                        // If the text after the marker is not just a number, Convert.ToInt32
-                        // throws here inside the catch, and that exception leaves the method.
+                        // The number runs from the end of the marker to the end of its line.
                         liStackface = Convert.ToInt32(e.StackTrace
-                                .Substring(e.StackTrace.IndexOf("ig.cs:line ", 0) + 6));
+                                .Substring(e.StackTrace.IndexOf("ig.cs:line ", 0) + 11).Split('\r', '\n')[0]);
                     }
                 }
 
@@ -506,7 +511,7 @@ namespace Ageing
                 // The finally block also runs after the early returns inside try, so the
                 // connection is always disposed and set to null. The caller must open a new one
                 // before calling again.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

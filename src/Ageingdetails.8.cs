@@ -381,7 +381,7 @@ namespace Ageing
 				int num5 = 0;
 				if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123589)) && System.Text.RegularExpressions.Regex.Match(ex.StackTrace, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123589)).Index > 0)
 				{
-					num5 = System.Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123600), 0) + 6));
+					num5 = System.Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123600), 0) + 6).Split('\r', '\n')[0]);
 				}
 				if (streamWriter != null)
 				{
@@ -390,6 +390,10 @@ namespace Ageing
 				if (streamWriter2 != null)
 				{
 					streamWriter2.Close();
+				}
+				if (streamWriter3 != null)
+				{
+					streamWriter3.Close();
 				}
 				if (streamWriter != null)
 				{

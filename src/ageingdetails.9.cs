@@ -90,13 +90,19 @@ namespace Ageing
                                     }
                                 }
                             }
+                            // A list that no blank entry ended is closed here; an empty one
+                            // matches no sub-branch.
+                            if (!lcsuperho.EndsWith(")"))
+                            {
+                                lcsuperho += loLdcommon.gaSubbranchho.Length == 0 ? "NULL)" : ")";
+                            }
                         }
                         else
                         {
                             // The subquery refers to A.SECRETARY_ID, so this text is valid only
                             // inside the Furthur_Filter CTE, where ADMN_CUSTBRANCH has the alias
                             // A.
-                            lcsuperho = " AND A.SECRETARY_ID IN (SELECT C.SECRETARY_ID FROM ADMN_SUBBRANCH C,ADMN_BRANCH D";
+                            lcsuperho = " AND A.SECRETARY_ID IN (SELECT C.SUBBRANCH_CODE FROM ADMN_SUBBRANCH C,ADMN_BRANCH D";
                             lcsuperho = lcsuperho + " WHERE C.BRANCH_CODE = D.BRANCH_CODE AND D.FIRM_NUMBER=:FIRMNUMBER";
                             lcsuperho = lcsuperho + " AND C.SECRETARY_ID=:USERID AND C.SUBBRANCH_CODE =  A.SECRETARY_ID)";
                             loParameters.Add(new OracleParameter("USERID", loLdcommon.gcUserid));
@@ -136,7 +142,7 @@ namespace Ageing
                 // A client qualifies when the birth date is on or before today minus 60×365 days
                 // plus the block day total. For example, with 30 age days and 10 stop days, the
                 // cutoff is 21,900 − 40 = 21,860 days back.
-                lcsql = lcsql + " FROM ADMN_CUSTBRANCH A,CCRM_CUST_PERSONAL B WHERE A.FIRM_NUMBER=:FIRMNUMBER AND A.CLIENT_CODE = B.ACCT_NO AND to_date(TO_CHAR(B.PERSONAL_BIRTHDAY,'dd/MM/YYYY'),'dd/MM/YYYY') <= to_date(sysdate,'dd/MM/YYYY')-(60*365)+Nvl((select Age_Days+Stop_Days from filter),0) ";
+                lcsql = lcsql + " FROM ADMN_CUSTBRANCH A,CCRM_CUST_PERSONAL B WHERE A.FIRM_NUMBER=:FIRMNUMBER AND A.CLIENT_CODE = B.ACCT_NO AND to_date(TO_CHAR(B.PERSONAL_BIRTHDAY,'dd/MM/YYYY'),'dd/MM/YYYY') <= TRUNC(SYSDATE)-(60*365)+Nvl((select Age_Days+Stop_Days from filter),0) ";
                 // This fragment must come last in the WHERE clause, because lcsuperho starts with
                 // " AND".
                 lcsql = lcsql + " AND B.PERSONAL_BIRTHDAY IS NOT NULL AND A.CLIENT_CODE NOT IN (  select A.USER_ID from admn_user A, admn_branch B where A.BRANCH_CODE = B.BRANCH_CODE AND B.FIRM_NUMBER = '0401' and admin = 'R' ) " + lcsuperho + " ), ";
@@ -173,7 +179,7 @@ namespace Ageing
                 // Rows are kept only when the day offset, plus the summed age and stop days of the
                 // earlier blocks, taken modulo 60, is below the block's rounded-up ageing days.
                 // ROWNUM = 1 limits that subquery to a single value for the comparison.
-                lcsql = lcsql + " PRESENT_SECRETARY_ID,AGEOFFIRM, ORIGINAL_SECRETARYNAME, ORIGINAL_BRANCHNAME, PRESENT_SECRETARYNAME,PRESENT_BRANCHNAME,GENDER,CURRENT_BRANCHNAME From Active_Tag_Ageing WHERE MOD(trunc(to_number(edate(Personal_birthday))-to_number(edate(sysdate))) +(select  Sum(AGE_DAYS_SINCE) from Subfirm_ageing_block where   To_char(fun_date, 'YYYYMMDD')< trunc(to_number(edate(Personal_birthday))-to_number(edate(sysdate))) AND AGE_DAYS_SINCE is not null)+(select  Sum(STOP_DAYS_SINCE) from Subfirm_ageing_block where   To_char(fun_date, 'YYYYMMDD')< trunc(to_number(edate(Personal_birthday))-to_number(edate(sysdate))) ),60 )   < (SELECT SUBFIRM_AGEINGDAYS FROM (select SUM(AGE_DAYS) AGE_DAYS,SUM(Stop_Days) Stop_Days ,ROUND(SUM(AGE_DAYS)/60) ||' AGEING_DAYS '|| ROUND(SUM(Stop_Days)/30)||' STOP DAYS'  AGEING_DAYS_STOP,CEIL(SUM(AGE_DAYS)/60) AS SUBFIRM_AGEINGDAYS from SUBFIRM_AGEING_BLOCK Where Firm_Number = :FIRMNUMBER AND FUN_DATE <= (Select FUN_DATE from SUBFIRM_AGEING_BLOCK where SUBFIRM_COMPLETE_DT = (SELECT MIN(CASE WHEN SUBFIRM_COMPLETE_DT < SYSDATE THEN SYSDATE END) from SUBFIRM_AGEING_BLOCK)) AND A.RULED_TIME<=0 AND ROWNUM =1 "; 
+                lcsql = lcsql + " PRESENT_SECRETARY_ID,AGEOFFIRM, ORIGINAL_SECRETARYNAME, ORIGINAL_BRANCHNAME, PRESENT_SECRETARYNAME,PRESENT_BRANCHNAME,GENDER,CURRENT_BRANCHNAME From Active_Tag_Ageing WHERE MOD(trunc(to_number(edate(Personal_birthday))-to_number(edate(sysdate))) +(select  Sum(AGE_DAYS_SINCE) from Subfirm_ageing_block where   To_char(fun_date, 'YYYYMMDD')< trunc(to_number(edate(Personal_birthday))-to_number(edate(sysdate))) AND AGE_DAYS_SINCE is not null)+(select  Sum(STOP_DAYS_SINCE) from Subfirm_ageing_block where   To_char(fun_date, 'YYYYMMDD')< trunc(to_number(edate(Personal_birthday))-to_number(edate(sysdate))) ),60 )   < (SELECT SUBFIRM_AGEINGDAYS FROM (select SUM(AGE_DAYS) AGE_DAYS,SUM(Stop_Days) Stop_Days ,ROUND(SUM(AGE_DAYS)/60) ||' AGEING_DAYS '|| ROUND(SUM(Stop_Days)/30)||' STOP DAYS'  AGEING_DAYS_STOP,CEIL(SUM(AGE_DAYS)/60) AS SUBFIRM_AGEINGDAYS from SUBFIRM_AGEING_BLOCK Where Firm_Number = :FIRMNUMBER AND FUN_DATE <= (Select FUN_DATE from SUBFIRM_AGEING_BLOCK where SUBFIRM_COMPLETE_DT = (SELECT MIN(CASE WHEN SUBFIRM_COMPLETE_DT < SYSDATE THEN SYSDATE END) from SUBFIRM_AGEING_BLOCK)) ) WHERE ROWNUM =1 ) AND RULED_TIME<=0 "; 
                 lcsql = lcsql + "   order by subfirm_complete_dt desc";
 
                 #endregion
@@ -380,7 +386,7 @@ namespace Ageing
                     cSQLStatement = cSQLStatement + " WHERE TAG_NUMBER='DMN' AND REQUEST_TYPE='A' AND CLIENT_ID = :CLIENTID";
                     // Only tag rows whose USER_DATE falls on the earliest block date up to today
                     // are marked as defaulters.
-                    cSQLStatement = cSQLStatement + " AND TRUNC(USER_DATE) IN (SELECT MIN(TRUNC(FUN_DATE)) FROM SUBFIRM_AGEING_BLOCK WHERE TRUNC(FUN_DATE)<= TO_DATE(SYSDATE,'DD/MM/YYYY') AND FIRM_NUMBER = :FIRMCODE); END;";
+                    cSQLStatement = cSQLStatement + " AND TRUNC(USER_DATE) IN (SELECT MIN(TRUNC(FUN_DATE)) FROM SUBFIRM_AGEING_BLOCK WHERE TRUNC(FUN_DATE)<= TRUNC(SYSDATE) AND FIRM_NUMBER = :FIRMCODE); END;";
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandText = cSQLStatement;
                     cmd.BindByName = true;

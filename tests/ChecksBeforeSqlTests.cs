@@ -1,13 +1,15 @@
 using System;
 using System.Data;
+using System.Linq;
 using Ldcommon;
 using Xunit;
 
 namespace Ageing.Tests
 {
     /// <summary>
-    /// The methods whose given SQL cannot run here (see the README): each one's check before its
-    /// SQL, through the method as the calling program calls it.
+    /// The methods that cannot finish here (see the README): each one's check before its SQL,
+    /// and the SEBI dates that two of them work out before their main query, through the method
+    /// as the calling program calls it.
     /// </summary>
     public class ChecksBeforeSqlTests
     {
@@ -42,6 +44,45 @@ namespace Ageing.Tests
             Assert.Null(new Ageingdetails().Malphododefault(1, 1, "", "", gdDay, loLdcommon, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 0,
                 out string lcSebi, out string lcCash, out string lcFo, "", "", gdDay, out DataTable loSettle));
             Assert.Equal("Connection not Available -Plz Inform The Exchange", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void MalphododefaultTakesEachSebiStartFromItsOwnSettlement()
+        {
+            moDb.Execute("CREATE TABLE CDSLPROC_VIEWS.SEBI_HOLIDAYS (DTRANSACTIONSETTDATE DATE, DPAYOUTDATE DATE, DSEBILIMIT DATE, DPAYOUTSTART DATE, DPAYOUTEND DATE, NSHORTSOURCE NUMBER, NSHORTDEST NUMBER, NLONGSOURCE NUMBER, NLONGDEST NUMBER, NSEQNO NUMBER, CSUBCLEARINGSTATUS NUMBER, CFIRM_NUMBER NUMBER)");
+            moDb.Execute("CREATE TABLE CDSLHODATA.SETPYMT (DTRANS DATE, DSTART DATE, DOK DATE, CFIRM_NUMBER NUMBER)");
+            moDb.Insert("CDSLPROC_VIEWS.SEBI_HOLIDAYS", gdDay, gdDay, gdDay, gdDay, gdDay, 0, 0, 0, 0, 1, 1, 1);
+            // The settlement traded n days back started two days before it.
+            for (int lnDay = 0; lnDay <= 12; lnDay++)
+            {
+                moDb.Insert("CDSLHODATA.SETPYMT", gdDay.AddDays(-lnDay), gdDay.AddDays(-lnDay - 2), gdDay.AddDays(1), 1);
+            }
+            ldclasslibrary loLdcommon = moDb.Context();
+            loLdcommon.gcFirmnumber = "1";
+
+            new Ageingdetails().Malphododefault(1, 1, "", "", gdDay, loLdcommon, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 1,
+                out string lcSebi, out string lcCash, out string lcFo, "", "", gdDay, out DataTable loSettle);
+
+            // The window of n days starts with the settlement traded n days back.
+            Assert.Equal(string.Concat(Enumerable.Range(1, 12).Select(lnDays => gdDay.AddDays(-lnDays - 2).ToString("dd-MMM-yyyy") + "@@")), lcSebi);
+            Assert.Equal(gdDay.AddDays(-3).ToString("dd-MMM-yyyy"), lcFo);
+            Assert.Equal(gdDay.AddDays(-4).ToString("dd-MMM-yyyy"), lcCash);
+        }
+
+        [Fact]
+        public void CuspaAgeingKeepsTheSebiDatesThatNoPayinReplaces()
+        {
+            moDb.Execute("CREATE TABLE LDCOMMON.LDSETTVALUE (STRFLDISTVALUE NUMBER, STRNFLDNAME VARCHAR2(20), STRDDATE DATE, STRNFLDWIDTH NUMBER, FIRMNUMBER VARCHAR2(10))");
+            moDb.Execute("CREATE TABLE LDEBSCHPICK (STRDPAYINDATE DATE, PAYINCLASSIFICATION VARCHAR2(2), FIRMNUMBER VARCHAR2(10))");
+            moDb.Insert("LDCOMMON.LDSETTVALUE", 0, "HOLIDAY", null, 2, Database.Firm);
+            ldclasslibrary loLdcommon = moDb.Context();
+
+            new Ageingdetails().CuspaAgeing(1, 1, "", "", gdDay, loLdcommon, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 1,
+                out string lcSebi, out string lcCash, out string lcFo, gdDay, out DataTable loSettle);
+
+            // With no pay-in day at all, each window keeps its start n days back.
+            Assert.Equal(string.Concat(Enumerable.Range(1, 12).Select(lnDays => gdDay.AddDays(-lnDays).ToString("dd/MMM/yyyy") + ",")), lcSebi);
+            Assert.Null(lcFo);
         }
 
         [Fact]

@@ -20,16 +20,11 @@ namespace Ageing.Tests
         }
 
         /// <summary>
-        /// The output folder with the subfolders that the passes write to.
+        /// An existing output folder without the subfolders that the passes write to.
         /// </summary>
         private static string Output(Database toDb)
         {
-            string lcOutput = Path.Combine(toDb.gcFolder, "out");
-            foreach (string lcFolder in new[] { "", "/Backup", "/Cash", "/Deriv", "/RISK" })
-            {
-                Directory.CreateDirectory(lcOutput + lcFolder);
-            }
-            return lcOutput;
+            return Directory.CreateDirectory(Path.Combine(toDb.gcFolder, "out")).FullName;
         }
 
         [Fact]

@@ -1,8 +1,8 @@
 // Part of the Oracle stand-in (see OracleConnection.cs). It does the Oracle part of running a
 // command before SQLite sees it: :name binds (by name when BindByName is set, else by position),
 // one run for each element when ArrayBindCount is set, the statements of a PL/SQL block
-// BEGIN ...; ...; END; in order, a bare SYSDATE as the current date and time, and a table named
-// with its schema (FINSYS.TABLE) as the table itself.
+// BEGIN ...; ...; END; in order, a bare SYSDATE as the current date and time, a table named
+// with its schema (FINSYS.TABLE) as the table itself, and FETCH FIRST n ROWS ONLY as a row limit.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -193,7 +193,8 @@ namespace Oracle.ManagedDataAccess.Client
                     }
                 }
             }
-            loCommand.CommandText = loText.ToString();
+            // Oracle's row limit FETCH FIRST n ROWS ONLY is SQLite's LIMIT n.
+            loCommand.CommandText = Regex.Replace(loText.ToString(), @"\bFETCH\s+FIRST\s+(\d+)\s+ROWS?\s+ONLY\b", "LIMIT $1", RegexOptions.IgnoreCase);
             return loCommand;
         }
 

@@ -1,7 +1,9 @@
 // Stand-in for the Oracle database and its ODP.NET client, which cannot run here. The connection
 // string's Data Source is a SQLite database file; Microsoft.Data.Sqlite runs the SQL, and this
-// class adds the Oracle functions that the library's SQL calls (TO_DATE, TO_CHAR, NVL, TRUNC).
-// Dates are kept as text 'yyyy-MM-dd HH:mm:ss'; the session's date format is 'DD/MM/YYYY'.
+// class adds the Oracle functions that the library's SQL calls (TO_DATE, TO_CHAR, NVL, TRUNC)
+// and the table DUAL.
+// Dates are kept as text 'yyyy-MM-dd HH:mm:ss'; the session's date format is Oracle's default,
+// 'DD-MON-RR'.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -14,7 +16,7 @@ namespace Oracle.ManagedDataAccess.Client
     public sealed class OracleConnection : DbConnection
     {
         internal const string DateText = "yyyy-MM-dd HH:mm:ss";
-        private const string SessionDateFormat = "dd/MM/yyyy";
+        private const string SessionDateFormat = "dd-MMM-yy";
         private SqliteConnection moConnection;
         internal SqliteTransaction moTransaction;
 
@@ -41,6 +43,12 @@ namespace Oracle.ManagedDataAccess.Client
             moConnection.CreateFunction("TO_CHAR", (object toValue, object toMask) => ToChar(toValue, toMask));
             moConnection.CreateFunction("NVL", (object toValue, object toDefault) => IsNull(toValue) ? toDefault : toValue);
             moConnection.CreateFunction("TRUNC", (object toValue) => Trunc(toValue));
+            // Oracle's one-row table.
+            using (SqliteCommand loCommand = moConnection.CreateCommand())
+            {
+                loCommand.CommandText = "CREATE TEMP VIEW IF NOT EXISTS DUAL AS SELECT 'X' AS DUMMY";
+                loCommand.ExecuteNonQuery();
+            }
         }
 
         public override void Close()
@@ -128,8 +136,25 @@ namespace Oracle.ManagedDataAccess.Client
                 return DBNull.Value;
             }
             // A date given to TO_DATE is first turned into text in the session's date format.
-            string lcText = IsDate(toValue, out DateTime ldValue) ? ldValue.ToString(SessionDateFormat, CultureInfo.InvariantCulture) : Convert.ToString(toValue, CultureInfo.InvariantCulture);
-            return ToText(DateTime.ParseExact(lcText.Trim(), NetFormat(toMask), CultureInfo.InvariantCulture));
+            string lcText = IsDate(toValue, out DateTime ldValue) ? ldValue.ToString(SessionDateFormat, CultureInfo.InvariantCulture).ToUpperInvariant() : Convert.ToString(toValue, CultureInfo.InvariantCulture);
+            return ToText(ParseDate(lcText, Convert.ToString(toMask)));
+        }
+
+        // Reads the text by the mask as Oracle does: any punctuation stands for any other, MM also
+        // takes a month's abbreviation, YYYY takes the digits given as the year itself (26 is the
+        // year 26), and elements missing at the end are left at their start.
+        private static DateTime ParseDate(string tcText, string tcMask)
+        {
+            MatchCollection laValues = Regex.Matches(tcText, "[0-9]+|[A-Za-z]+");
+            MatchCollection laElements = Regex.Matches(tcMask.ToUpperInvariant(), "YYYY|HH24|MON|MM|DD|MI|SS");
+            int[] laParts = { 1, 1, 1, 0, 0, 0 };
+            for (int lnIdx = 0; lnIdx < laElements.Count && lnIdx < laValues.Count; lnIdx++)
+            {
+                string lcValue = laValues[lnIdx].Value;
+                int lnValue = char.IsDigit(lcValue[0]) ? int.Parse(lcValue, CultureInfo.InvariantCulture) : DateTime.ParseExact(lcValue.Substring(0, 3), "MMM", CultureInfo.InvariantCulture).Month;
+                laParts[Array.IndexOf(new[] { "YYYY", "MM", "DD", "HH24", "MI", "SS" }, laElements[lnIdx].Value == "MON" ? "MM" : laElements[lnIdx].Value)] = lnValue;
+            }
+            return new DateTime(laParts[0], laParts[1], laParts[2], laParts[3], laParts[4], laParts[5]);
         }
 
         private static object ToChar(object toValue, object toMask)
