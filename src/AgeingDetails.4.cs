@@ -405,7 +405,7 @@ namespace Ageing
             switch (Convert.ToUInt32(ltb_collection1.Rows[0]["NIGNORETYPE"]))
             {
                 case 5:
-                    lcDefaulterBounced = "N";
+                    lcDefaulterBounced = "'N' AS  cignore_bounced";
                     break;
                 case 6:
                 case 10:
