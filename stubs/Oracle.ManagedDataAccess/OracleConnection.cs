@@ -152,7 +152,7 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 string lcValue = laValues[lnIdx].Value;
                 int lnValue = char.IsDigit(lcValue[0]) ? int.Parse(lcValue, CultureInfo.InvariantCulture) : DateTime.ParseExact(lcValue.Substring(0, 3), "MMM", CultureInfo.InvariantCulture).Month;
-                laParts[Array.IndexOf(new[] { "YYYY", "MM", "DD", "HH24", "MI", "SS" }, laElements[lnIdx].Value == "MON" ? "MM" : laElements[lnIdx].Value)] = lnValue;
+                laParts[laElements[lnIdx].Value switch { "YYYY" => 0, "MON" or "MM" => 1, "DD" => 2, "HH24" => 3, "MI" => 4, _ => 5 }] = lnValue;
             }
             return new DateTime(laParts[0], laParts[1], laParts[2], laParts[3], laParts[4], laParts[5]);
         }
