@@ -1,6 +1,6 @@
 // The compiled library's hidden string table is not in this source. This declaration only lets
-// src/Ageingdetails.8.cs build: it holds no strings, decodes nothing and returns string.Empty for
-// every key, so Sebiblocknewpurchase_oldAgeing cannot do its work.
+// src/Ageingdetails.Sebiblocknewpurchase_oldAgeing.cs build: it holds no strings, decodes nothing
+// and returns string.Empty for every key, so Sebiblocknewpurchase_oldAgeing cannot do its work.
 namespace A
 {
     internal static class c5017699bd238949a5e6169185bb7bd00
