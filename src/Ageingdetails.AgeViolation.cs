@@ -225,7 +225,7 @@ namespace Ageing
                         // character. The +6 skips the length of "Ageing" itself.
                         if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "Ageing").Index > 0)
                         {
-                            lcStackTrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Ageing", 0) + 6));
+                            lcStackTrace = ex.StackTrace.Substring(ex.StackTrace.IndexOf("Ageing", 0) + 6);
                         }
                     }
                     //Show the error message to the user
@@ -363,7 +363,7 @@ namespace Ageing
                     cmd.CommandType = CommandType.Text; cmd.BindByName = true;
                     // ArrayBindCount runs the statement once for each array element. Every bound
                     // parameter must hold an array of exactly this length.
-                    cmd.ArrayBindCount = clientidCollection.ToArray().Count();
+                    cmd.ArrayBindCount = clientidCollection.Count;
                     tParam1A.Value = clientidCollection.ToArray(); tParam2A.Value = xSecretary.ToArray();
                     tParam4A.Value = xtagremark.ToArray();
                     tParam8A.Value = firm_ageing_days.ToArray();
@@ -448,7 +448,7 @@ namespace Ageing
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "Ageing").Index > 0)
                     {
-                        lcStackTrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Ageing", 0) + 6));
+                        lcStackTrace = ex.StackTrace.Substring(ex.StackTrace.IndexOf("Ageing", 0) + 6);
                     }
                 }
                 //Show the error message to the user

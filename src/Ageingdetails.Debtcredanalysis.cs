@@ -176,12 +176,12 @@ namespace Ageing
                 DateTime ldDate5 = (tdTransactiondate.AddDays(tnTotaldays5 * -1));
                 DateTime ldDate6 = tdTransactiondate.AddDays(tnTotaldays6 * -1);
 
-                DateTime ldDate7 = (Convert.ToDateTime(tdTransactiondate.AddDays(tnTotaldays1 * -1))).AddDays(1);
-                DateTime ldDate8 = (Convert.ToDateTime(tdTransactiondate.AddDays(tnTotaldays2 * -1))).AddDays(1);
-                DateTime ldDate9 = (Convert.ToDateTime(tdTransactiondate.AddDays(tnTotaldays3 * -1))).AddDays(1);
-                DateTime ldDate10 = (Convert.ToDateTime(tdTransactiondate.AddDays(tnTotaldays4 * -1))).AddDays(1);
-                DateTime ldDate11 = (Convert.ToDateTime(tdTransactiondate.AddDays(tnTotaldays5 * -1))).AddDays(1);
-                DateTime ldDate12 = (Convert.ToDateTime(tdTransactiondate.AddDays(tnTotaldays6 * -1))).AddDays(1);
+                DateTime ldDate7 = tdTransactiondate.AddDays(tnTotaldays1 * -1).AddDays(1);
+                DateTime ldDate8 = tdTransactiondate.AddDays(tnTotaldays2 * -1).AddDays(1);
+                DateTime ldDate9 = tdTransactiondate.AddDays(tnTotaldays3 * -1).AddDays(1);
+                DateTime ldDate10 = tdTransactiondate.AddDays(tnTotaldays4 * -1).AddDays(1);
+                DateTime ldDate11 = tdTransactiondate.AddDays(tnTotaldays5 * -1).AddDays(1);
+                DateTime ldDate12 = tdTransactiondate.AddDays(tnTotaldays6 * -1).AddDays(1);
 
                 tcSebiageingdate = ldDate1.ToString("dd/MMM/yyyy") + " - " + ldDate2.ToString("dd/MMM/yyyy") + " - " + ldDate3.ToString("dd/MMM/yyyy") + " - " + ldDate4.ToString("dd/MMM/yyyy") + " - " + ldDate5.ToString("dd/MMM/yyyy") + " - " + ldDate6.ToString("dd/MMM/yyyy") + " - ";
 

@@ -132,14 +132,14 @@ namespace Ageing
                     loCommand.BindByName = true;
                     // Array binding runs the statement once per client code. Every array-bound
                     // parameter needs this many elements.
-                    loCommand.ArrayBindCount = Convert.ToInt32((lolistoFclient.Count()));
+                    loCommand.ArrayBindCount = lolistoFclient.Count;
                     arrclientcodes.Value = lolistoFclient.ToArray();
                     arramount.Value = lolistoFamount.ToArray();
 
                     OracleParameter arrfirm = new OracleParameter("firm", OracleDbType.Varchar2);
                     // The firm number is repeated so its array matches the client array. For
                     // example, 3 clients give 3 copies of the same firm.
-                    arrfirm.Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcFirmnumber), lolistoFclient.Count).ToArray();
+                    arrfirm.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, lolistoFclient.Count).ToArray();
 
                     // This drops the scalar :firm parameter from the clearing update so it cannot
                     // clash with the array-bound one.
@@ -194,7 +194,7 @@ namespace Ageing
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        lsline = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line") + 5));
+                        lsline = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line") + 5);
                     }
                 }
                 loLdcommon.gcErrormessage = Functionconstants.COMMONMSG_021 + ex.Message + Environment.NewLine + Functionconstants.COMMONMSG_010 + System.Reflection.MethodBase.GetCurrentMethod().Name + " in" + lsline;

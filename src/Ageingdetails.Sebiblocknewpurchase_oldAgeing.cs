@@ -5,12 +5,12 @@ namespace Ageing
 		public void Sebiblocknewpurchase_oldAgeing(string tcFirmfilter, string tcFilepath, out System.Data.DataTable tblFilename, Ldcommon.ldclasslibrary loLdcommon, string tcAgeingfile, string tcBlockcashfile, string tcBlockderfile, int tnIgnoreprovider, System.DateTime tdFinancedate, string tcBlockAgeingfile)
 		{
 			tblFilename = new System.Data.DataTable();
-			if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State != System.Data.ConnectionState.Open)
+			if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
 			{
 				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(1);
-				if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 				{
-					((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+					loLdcommon.gcConn.Close();
 				}
 				tblFilename = null;
 				return;
@@ -18,9 +18,9 @@ namespace Ageing
 			if (System.Environment.Is64BitOperatingSystem && !System.Environment.Is64BitProcess)
 			{
 				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(205);
-				if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 				{
-					((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+					loLdcommon.gcConn.Close();
 				}
 				tblFilename = null;
 				return;
@@ -35,27 +35,27 @@ namespace Ageing
 				{
 					loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301761);
 					tblFilename = null;
-					if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 					{
-						((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+						loLdcommon.gcConn.Close();
 					}
 				}
 				else if (string.IsNullOrEmpty(tcBlockderfile))
 				{
 					loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301761);
 					tblFilename = null;
-					if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 					{
-						((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+						loLdcommon.gcConn.Close();
 					}
 				}
 				else if (string.IsNullOrEmpty(tcBlockAgeingfile))
 				{
 					loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304005);
 					tblFilename = null;
-					if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 					{
-						((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+						loLdcommon.gcConn.Close();
 					}
 				}
 				else
@@ -85,9 +85,9 @@ namespace Ageing
 					if (dataTable2.Rows.Count == 0)
 					{
 						loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302990);
-						if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+						if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 						{
-							((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+							loLdcommon.gcConn.Close();
 						}
 						tblFilename = null;
 						if (dataTable != null)
@@ -368,9 +368,9 @@ namespace Ageing
 							string importid8 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304652), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
 							string importid9 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304693), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
 							loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123516);
-							if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+							if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 							{
-								((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+								loLdcommon.gcConn.Close();
 							}
 						}
 					}
@@ -407,19 +407,19 @@ namespace Ageing
 				streamWriter2 = null;
 				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123613) + ex.Message + System.Environment.NewLine + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123660) + System.Reflection.MethodBase.GetCurrentMethod().Name + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123679) + num5.ToString();
 				loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), text2);
-				if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 				{
-					((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+					loLdcommon.gcConn.Close();
 				}
 			}
 			finally
 			{
 				if (loLdcommon.moDataadapter != null)
 				{
-					((System.ComponentModel.Component)loLdcommon.moDataadapter).Dispose();
+					loLdcommon.moDataadapter.Dispose();
 				}
 				loLdcommon.moDataadapter = null;
-				((System.ComponentModel.Component)loLdcommon.gcConn).Dispose();
+				loLdcommon.gcConn.Dispose();
 				loLdcommon.gcConn = null;
 			}
 		}
