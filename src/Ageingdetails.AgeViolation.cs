@@ -292,13 +292,12 @@ namespace Ageing
                     }
                     return null;
                 }
-                XmlReadMode mode;
                 // DTDs are refused and no external resolver is used, so the file cannot pull in
                 // outside entities.
                 XmlReaderSettings loReaderSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                 using (XmlReader loReader = XmlReader.Create(tcXmlfile, loReaderSettings))
                 {
-                    mode = loDSInsertXML.ReadXml(loReader);
+                    loDSInsertXML.ReadXml(loReader);
                 }
                 // An empty file returns null before any transaction is opened.
                 if (loDSInsertXML.Rows.Count == 0)
@@ -371,14 +370,14 @@ namespace Ageing
                     // array for each parameter. For example, 3 rows give 3 copies.
                     tParamFirmA.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, clientidCollection.Count).ToArray();
                     cmd.Parameters?.Clear();
-                    Oracle.ManagedDataAccess.Client.OracleParameter cParam1AExec = cmd.Parameters.Add(tParam1A);
-                    Oracle.ManagedDataAccess.Client.OracleParameter cParam2AExec = cmd.Parameters.Add(tParam2A);
-                    Oracle.ManagedDataAccess.Client.OracleParameter cParam4AExec = cmd.Parameters.Add(tParam4A);
+                    cmd.Parameters.Add(tParam1A);
+                    cmd.Parameters.Add(tParam2A);
+                    cmd.Parameters.Add(tParam4A);
                     cmd.Parameters.Add(tParam8A);
                     cmd.Parameters.Add(tParamFirmA);
                     // The insert leaves USER_TIME NULL. The first UPDATE in the block below finds
                     // the new rows by that NULL, so the insert must run first.
-                    int rowAffected = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
 
                     //Update the personals
                     cSQLStatement = @" BEGIN UPDATE CCRM_CUST_PERSONAL SET CRM_STATUS = '99AGEING' WHERE ACCT_NO = :CLIENTID AND ACCT_NO IN (SELECT CLIENT_ID FROM CCRM_CLIENT_TAG_CLEARANCE  WHERE FIRM_NUMBER= :FIRMCODE AND USER_NAME = 'AG' AND  TAG_DESCRIPTION = 'Client age limit violation' AND USER_TIME IS NULL); ";
@@ -400,11 +399,11 @@ namespace Ageing
 
                     cmd.Parameters?.Clear();
                     cmd.Parameters.Add(tParam2A);
-                    Oracle.ManagedDataAccess.Client.OracleParameter cParam4AExec1 = cmd.Parameters.Add(tParam4A);
+                    cmd.Parameters.Add(tParam4A);
                     cmd.Parameters.Add(tParam8A);
                     cmd.Parameters.Add(tParam1A);
                     cmd.Parameters.Add(tParamFirmA);
-                    rowAffected = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
 
                     cmd.Parameters?.Clear();
 

@@ -45,12 +45,10 @@ namespace Ageing
                 }
                 string lcsebibranch = "1 = 1";
                 string lcSubbrok = string.Empty;
-                bool Workingbranch = false;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "H")
                 {
                     if (loLdcommon.gcBranchid != "H330001")
                     {
-                        Workingbranch = true;
                         if (loLdcommon.gnSubho == 1)
                         {
                             int i = 0;
@@ -146,7 +144,7 @@ namespace Ageing
                 }
 
                 DateTime UptoDay, tday_1, tday_2, tday_3, tday_4, tday_5, tday_6, tday_7, tday_8, tday_9, tday_10, tday_11, tday_12;
-                DateTime Fromday, fday_1, fday_2, fday_3, fday_4, fday_5, fday_6, fday_7, fday_8, fday_9, fday_10, fday_11, fday_12;
+                DateTime fday_1, fday_2, fday_3, fday_4, fday_5, fday_6, fday_7, fday_8, fday_9, fday_10, fday_11, fday_12;
 
                 UptoDay = tdTransactiondate.AddDays(1);
 
@@ -237,7 +235,7 @@ namespace Ageing
                     lcCommandText += "   AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int FOcount = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         fday_1 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
@@ -265,7 +263,7 @@ namespace Ageing
                     lcCommandText += "    AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    FOcount = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
                         fday_2 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
@@ -295,7 +293,7 @@ namespace Ageing
                     loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_3_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_3 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_3 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -322,7 +320,7 @@ namespace Ageing
                     loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_4_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_4 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_4 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -349,7 +347,7 @@ namespace Ageing
                     loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_5_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_5 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_5 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -373,10 +371,10 @@ namespace Ageing
                     lcCommandText += "    AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int count6 = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_6_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_6 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_6 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -399,10 +397,10 @@ namespace Ageing
                     lcCommandText += "    AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int count7 = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_7_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_7 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_7 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -426,10 +424,10 @@ namespace Ageing
                     lcCommandText += "    AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int count8 = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_8_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_8 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_8 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -453,10 +451,10 @@ namespace Ageing
                     lcCommandText += "    AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int count9 = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_9_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_9 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_9 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -480,10 +478,10 @@ namespace Ageing
                     lcCommandText += "   AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int count10 = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_10_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_10 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_10 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -507,10 +505,10 @@ namespace Ageing
                     lcCommandText += "   AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int count11 = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_11_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_11 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_11 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
                     Fromdate?.Clear();
@@ -534,10 +532,10 @@ namespace Ageing
                     lcCommandText += "   AND FIRMNUMBER = :FIRMNUMBER";
 
                     loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
-                    int count12 = loLdcommon.moDataadapter.Fill(Fromdate);
+                    loLdcommon.moDataadapter.Fill(Fromdate);
                     if (Fromdate.Rows.Count != 0 && Fromdate.Rows[0]["STRDPAYINDATE"] != DBNull.Value)
                     {
-                        DateTime tday_12_dup = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
+                        fday_12 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]).AddDays(1);
                         tday_12 = Convert.ToDateTime(Fromdate.Rows[0]["STRDPAYINDATE"]);
                     }
 
@@ -564,7 +562,7 @@ namespace Ageing
 
                 loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
 
-                int lnock = loLdcommon.moDataadapter.Fill(tbl);
+                loLdcommon.moDataadapter.Fill(tbl);
 
                 if (tbl.Rows.Count == 0)
                 {
@@ -646,7 +644,7 @@ namespace Ageing
                 lcCommandText += "   AND R.FIRMNUMBER = :FIRMNUMBER AND P.FIRMNUMBER = :FIRMNUMBER";
                 loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
 
-                int lncount = loLdcommon.moDataadapter.Fill(tbldata);
+                loLdcommon.moDataadapter.Fill(tbldata);
                 tbldata.Columns.Add("TCFROMTO");
 
                 tblSettlepick = new DataTable();
@@ -670,7 +668,7 @@ namespace Ageing
 
                 loLdcommon.moDataadapter = BindSessionParameters(new OracleDataAdapter(lcCommandText, loLdcommon.gcConn), loLdcommon);
 
-                lncount = loLdcommon.moDataadapter.Fill(tblSettlepick);  //Settlement Opto
+                loLdcommon.moDataadapter.Fill(tblSettlepick);  //Settlement Opto
                 
                 string tcBrokerCode = string.Empty;
                 string tcRemarks = string.Empty;

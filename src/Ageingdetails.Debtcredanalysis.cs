@@ -228,7 +228,7 @@ namespace Ageing
                     lcSqlstatement = lcSqlstatement + " AND ROWNUM < " + (tnTotaldays1 + 1).ToString() + " ";
 
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
-                    int rowsAffected = loLdcommon.moDataadapter.Fill(ldataTable2);
+                    loLdcommon.moDataadapter.Fill(ldataTable2);
 
                     if (ldataTable2.Rows.Count != 0)
                     {

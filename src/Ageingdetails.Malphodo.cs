@@ -140,8 +140,6 @@ namespace Ageing
                     }
                 }
 
-                string lcSebidate = string.Empty;
-
                 DateTime ldSebidate = tdTransactiondate.AddDays(1);
                 DateTime ld10thday = tdTransactiondate.AddDays(tnTotaldays1 * -1);
                 DateTime ldCashpayin = tdTransactiondate.AddDays(tnTotaldays2 * -1);
@@ -176,7 +174,7 @@ namespace Ageing
                     lcQry = lcQry + "FROM   FIRMS ";
                     lcQry = lcQry + "WHERE  FIRM_NO ='" + loLdcommon.gcFirmnumber + "' ";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnFcount = loLdcommon.moDataadapter.Fill(ldtblfirm);
+                    loLdcommon.moDataadapter.Fill(ldtblfirm);
                     if (ldtblfirm.Rows.Count == 0)
                     {
                         loLdcommon.gcErrormessage = "Insufficient data to proceed in FIRMS table for firm=" + loLdcommon.gcFirmnumber + ", Please cross check !";
@@ -217,7 +215,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays1 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnFin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -257,7 +255,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays2 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lntFin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -287,7 +285,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays3 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnEin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -326,7 +324,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays4 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnFortyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -355,7 +353,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays5 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnFifin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -394,7 +392,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays6 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnSfin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -423,7 +421,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays7 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnEightyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -462,7 +460,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays8 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnNinetyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
 
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
@@ -491,7 +489,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays9 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnOnetwentyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
@@ -529,7 +527,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays10 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnOnefiftyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
@@ -557,7 +555,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays11 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnOnefiftyyyin = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
@@ -595,7 +593,7 @@ namespace Ageing
                     lcQry = lcQry + " ) T  ";
                     lcQry = lcQry + "  WHERE    DIFFDAYNO = '" + (tnTotaldays12 + 1).ToString() + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                    int lnOnesed = loLdcommon.moDataadapter.Fill(ldtblweeking);
+                    loLdcommon.moDataadapter.Fill(ldtblweeking);
                     //***********Check Closed holidays*******************//
                     if (ldtblweeking.Rows.Count != 0 && ldtblweeking.Rows[0]["BRD_DATE"] != DBNull.Value)
                     {
@@ -623,7 +621,7 @@ namespace Ageing
                 lcQry = lcQry + "AND    FIRM_NO  ='" + loLdcommon.gcFirmnumber + "' ";
                 lcQry = lcQry + "AND    FY       ='" + loLdcommon.gcFinancialyear + "' ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                int lnlog = loLdcommon.moDataadapter.Fill(ldtbl2);
+                loLdcommon.moDataadapter.Fill(ldtbl2);
 
                 if (ldtbl2.Rows.Count == 0)
                 {
@@ -1141,7 +1139,7 @@ namespace Ageing
                 lcQry = lcQry + " AND SP.PAYIN_DATE IS NOT NULL ";
                 lcQry = lcQry + " AND SP.PAYIN_DATE < TO_DATE('" + ldSebidate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQry, loLdcommon.gcConn);
-                int lnSettle = loLdcommon.moDataadapter.Fill(tblSettlepick);
+                loLdcommon.moDataadapter.Fill(tblSettlepick);
 
                 string lcPrevclient = string.Empty;
                 string lcRemarks = string.Empty;

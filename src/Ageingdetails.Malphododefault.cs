@@ -163,7 +163,7 @@ namespace Ageing
               lcSql +="  ,to_char(dsebilimit,'dd-Mon-yyyy') dsebilimit,to_char(dpayoutstart,'dd-Mon-yyyy') dpayoutstart,to_char(dPayoutend,'dd-Mon-yyyy') dPayoutend,nshortsource,nshortdest,nlongsource,nlongdest,nseqno,csubclearingstatus";
               lcSql +="  from CDSLPROC_VIEWS.sebi_holidays where  cfirm_number ="+loLdcommon.gcFirmnumber+"";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r=loLdcommon.moDataadapter.Fill(ltb_Sebiholiday);
+              loLdcommon.moDataadapter.Fill(ltb_Sebiholiday);
               if(ltb_Sebiholiday.Rows.Count==0)
               {
                 loLdcommon.gcErrormessage ="Sebi Ageing not Available for this :"+loLdcommon.gcFirmnumber+" .Contact corpoffice";
@@ -203,7 +203,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays2+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r1=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 ldSetstart =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -220,7 +220,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays3+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r2=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 ldDematstart =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -236,7 +236,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays4+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r3=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 ldDematverstart =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -251,7 +251,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays5+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r4=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 ldSaumstart =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -283,7 +283,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays7+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r5=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 ldPerendstart =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -315,7 +315,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays9+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r6=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 lcPersistStart =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -331,7 +331,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays10+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r7=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 lcSetdetails =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -346,7 +346,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays11+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r8=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 lcRefperiod =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -361,7 +361,7 @@ namespace Ageing
               lcSql += "  order by dtrans desc,dok desc";
               lcSql += "  fetch first "+(tnTotaldays12+1)+" rows only";
               loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-              int r9=loLdcommon.moDataadapter.Fill(tll_Collection);
+              loLdcommon.moDataadapter.Fill(tll_Collection);
               if(tll_Collection.Rows.Count!=0)
               {
                 lcRefperiod1 =Convert.ToDateTime(tll_Collection.Rows[tll_Collection.Rows.Count-1]["dstart"]);
@@ -380,7 +380,7 @@ namespace Ageing
             lcSql = "select nignoretype from cdslproc_views.vw_ageing_parameter ";
             lcSql += "  where  cfirm_number ="+loLdcommon.gcFirmnumber+" and cyear="+loLdcommon.gcFinancialyear+"";
             loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-            int r10=loLdcommon.moDataadapter.Fill(ltb_collection1);
+            loLdcommon.moDataadapter.Fill(ltb_collection1);
 
             if (ltb_collection1.Rows.Count == 0)
             {
@@ -479,7 +479,7 @@ namespace Ageing
             lcSql += "     p.repository_id='RD' and p.cfirm_number=b.cfirm_number and p.cfirm_number = c.cfirm_number ";
             lcSql+="  ORDER BY  14,1,16,41,3,2,23";
             loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-            int r11=loLdcommon.moDataadapter.Fill(ltb_Collection);
+            loLdcommon.moDataadapter.Fill(ltb_Collection);
             ltb_Collection.Columns.Add("cSettlepick4");
 
 
@@ -495,7 +495,7 @@ namespace Ageing
             lcSql +="  null as dnetpostodate,a.bo_sett_type,a.bo_sett_no,"+loLdcommon.gcFirmnumber+" as cfirm_number  ";
             lcSql +="  from cdslhodata.ENDING_BALANCE a WHERE a.cfirm_number = "+loLdcommon.gcFirmnumber+" AND a.cbo_id is not null AND DC_DP='D' AND a.drtfdatecheck <='"+ldPayoutstart.ToString("dd-MMM-yyyy")+"' and  a.cbookuptype<>'Z' ";
             loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-            int r13=loLdcommon.moDataadapter.Fill(tblSettlepick);
+            loLdcommon.moDataadapter.Fill(tblSettlepick);
 
               string lcPrevisin=string.Empty;
               string lccSettlepick4 = string.Empty;

@@ -72,21 +72,10 @@ namespace Ageing
                 {
                     try
                     {
-                        DirectoryInfo loFolder = Directory.CreateDirectory(lcPath);
+                        Directory.CreateDirectory(lcPath);
                     }
                     catch (Exception ex)
                     {
-
-                        string lcMethodName = string.Empty;
-
-                        if (Regex.IsMatch(ex.StackTrace, "line"))
-                        {
-                            if (Regex.Match(ex.StackTrace, "line").Index > 0)
-                            {
-                                string lncurLinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Location : Line", 0) + 6));
-                            }
-
-                        }
                         loLdcommon.gcErrormessage = "Access denied! Unable to create FOLDER " + lcPath + "\n" + "Please change the folder path!";
 
                         loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "ageing", lccollage);

@@ -111,7 +111,7 @@ namespace Ageing
                 loCommand.Parameters.Add(new OracleParameter("firm", loLdcommon.gcFirmnumber));
                 // This clearing runs even when no row has positive dues, so such an export still
                 // removes the day's earlier flags.
-                int liAffectedrecord = loCommand.ExecuteNonQuery();
+                loCommand.ExecuteNonQuery();
 
                 // With no qualifying clients, only the clearing update is committed.
                 if (lolistoFclient.Count > 0)
@@ -144,11 +144,11 @@ namespace Ageing
                     // This drops the scalar :firm parameter from the clearing update so it cannot
                     // clash with the array-bound one.
                     loCommand.Parameters?.Clear();
-                    OracleParameter arrclient = loCommand.Parameters.Add(arrclientcodes);
-                    OracleParameter arrlevel = loCommand.Parameters.Add(arramount);
+                    loCommand.Parameters.Add(arrclientcodes);
+                    loCommand.Parameters.Add(arramount);
                     loCommand.Parameters.Add(arrfirm);
 
-                    int loReturnvalue = loCommand.ExecuteNonQuery();
+                    loCommand.ExecuteNonQuery();
 
                     loCommand.Parameters?.Clear();
 

@@ -245,11 +245,11 @@ namespace Ageing
                 loWriterCash?.Close();
                 loWriterDeriv?.Close();
 
-                // The status value returned here is overwritten each time and never checked, so
-                // failing to record statistics doesn't stop the run.
-                var returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
+                // The status value returned here is never checked, so failing to record
+                // statistics doesn't stop the run.
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
                     "CSV", "CSV", 0, lnSr, lnMf, new FileInfo(lcFilenameandPathCash).Length, File.GetLastWriteTime(lcFilenameandPathCash), 0, 0);
-                returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
                     "CSV", "CSV", 0, lnSr, lnDebitbalancesr, new FileInfo(lcFilenameandPathDeriv).Length, File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0);
 
                 // Second pass, to Backup. It uses the same status-2 rule and line format as the
@@ -319,9 +319,9 @@ namespace Ageing
                 loWriterCash?.Close();
                 loWriterDeriv?.Close();
 
-                returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
                     "CSV", "CSV", 0, lnSr, lnMf, new FileInfo(lcFilenameandPathCash).Length, File.GetLastWriteTime(lcFilenameandPathCash), 0, 0);
-                returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
                     "CSV", "CSV", 0, lnSr, lnDebitbalancesr, new FileInfo(lcFilenameandPathDeriv).Length, File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0);
 
                 // Third pass: cash goes to the Cash subfolder and derivatives to Deriv. It selects
@@ -386,9 +386,9 @@ namespace Ageing
                 loWriterCash?.Close();
                 loWriterDeriv?.Close();
 
-                returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
                     "CSV", "CSV", 0, lnSr, lnMf, new FileInfo(lcFilenameandPathCash).Length, File.GetLastWriteTime(lcFilenameandPathCash), 0, 0);
-                returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
                     "CSV", "CSV", 0, lnSr, lnDebitbalancesr, new FileInfo(lcFilenameandPathDeriv).Length, File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0);
 
                 //RISK Archive Location Files path & name                    
@@ -458,9 +458,9 @@ namespace Ageing
                 loClicodes = null;
                 loRow = null;
                 lcStr = null;
-                returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathCash,
                     "CSV", "CSV", 0, lnSr, lnMf, new FileInfo(lcFilenameandPathCash).Length, File.GetLastWriteTime(lcFilenameandPathCash), 0, 0);
-                returnstatvar = loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
+                loLdcommon.setUserImportFilesstat(tdFinancedate, "Please Find Attached ", lcFilenameandPathDeriv,
                     "CSV", "CSV", 0, lnSr, lnDebitbalancesr, new FileInfo(lcFilenameandPathDeriv).Length, File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0);
                 // FileGenerated is set only after all eight files are written and recorded. Any
                 // exception before this leaves the catch block's message instead.

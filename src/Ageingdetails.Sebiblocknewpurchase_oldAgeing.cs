@@ -61,7 +61,7 @@ namespace Ageing
 				else
 				{
 					System.Data.DataTable dataTable = new System.Data.DataTable();
-					System.Data.XmlReadMode xmlReadMode = dataTable.ReadXml(tcAgeingfile);
+					dataTable.ReadXml(tcAgeingfile);
 
 					System.Data.DataTable dataTable2 = new System.Data.DataTable();
 					string selectCommandText = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301876) + tcFirmfilter.Replace(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5278), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301941)) + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5330);
@@ -176,8 +176,8 @@ namespace Ageing
 							{
 								streamWriter2.Close();
 							}
-							string importid = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304114), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							string importid2 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304157), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304114), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304157), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
 							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockcashfile;
 							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockderfile;
 							dataRow = tblFilename.NewRow();
@@ -225,8 +225,8 @@ namespace Ageing
 							{
 								streamWriter2.Close();
 							}
-							string importid3 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304196), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							string importid4 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304243), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304196), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304243), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
 							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303634) + tcBlockcashfile;
 							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockderfile;
 							string text4 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockAgeingfile;
@@ -292,9 +292,9 @@ namespace Ageing
 							{
 								streamWriter3.Close();
 							}
-							string importid5 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304505), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							string importid6 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304554), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
-							string importid7 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304599), text4, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num4, new System.IO.FileInfo(text4).Length, System.IO.File.GetLastWriteTime(text4), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304505), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304554), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304599), text4, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num4, new System.IO.FileInfo(text4).Length, System.IO.File.GetLastWriteTime(text4), 0, 0.0);
 							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockcashfile;
 							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockderfile;
 							dataRow = tblFilename.NewRow();
@@ -365,8 +365,8 @@ namespace Ageing
 							dataTable2 = null;
 							text2 = null;
 							dataRow = null;
-							string importid8 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304652), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							string importid9 = loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304693), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304652), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304693), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
 							loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123516);
 							if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 							{
