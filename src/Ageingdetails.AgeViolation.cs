@@ -48,7 +48,7 @@ namespace Ageing
                 #endregion
                 #region Form User filters
 
-                DataTable ds = new DataTable();
+                DataTable loDataTable = new DataTable();
                 string lcsuperho = "";
                 List<OracleParameter> loParameters = new List<OracleParameter>();
                 // FIRMNUMBER is added once but bound at several places in the query, because
@@ -189,31 +189,31 @@ namespace Ageing
                 loSelectCommand.BindByName = true;
                 loSelectCommand.Parameters.AddRange(loParameters.ToArray());
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loSelectCommand);
-                loLdcommon.moDataadapter.Fill(ds);
+                loLdcommon.moDataadapter.Fill(loDataTable);
                 // When no rows match, the method returns null with "No Data Found", never an empty
                 // table. Callers must test for null.
-                if (ds.Rows.Count == 0)
+                if (loDataTable.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "No Data Found";
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                         loLdcommon.gcConn.Close();
                     }
-                    ds?.Dispose();
-                    ds = null; 
+                    loDataTable?.Dispose();
+                    loDataTable = null; 
                     return null;
                 }
                 // The table is named CLIENTDETAILS before it is copied.
-                ds.TableName = "CLIENTDETAILS";
+                loDataTable.TableName = "CLIENTDETAILS";
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
                 lcsql = null;
-                loLdcommon.gcErrormessage = "Sucess.No of records - " + ds.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = "Sucess.No of records - " + loDataTable.Rows.Count.ToString();
                 // ToTable gives a new table copied from the view. The copy does not keep the name
                 // set above.
-                return ds.DefaultView.ToTable();
+                return loDataTable.DefaultView.ToTable();
                 }
                 catch (Exception ex)
                 {

@@ -23,7 +23,7 @@ namespace Ageing
         /// </summary>
         public DataTable Malphodoexport(ldclasslibrary loLdcommon, string tcXmlfilename, string tcFilepath)
         {
-            string lccollage = string.Empty;
+            string lcSql = string.Empty;
             StreamWriter loStreamWriter = null;
             StreamWriter loStreamWriter1 = null;
             try
@@ -78,7 +78,7 @@ namespace Ageing
                     {
                         loLdcommon.gcErrormessage = "Access denied! Unable to create FOLDER " + lcPath + "\n" + "Please change the folder path!";
 
-                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "ageing", lccollage);
+                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "ageing", lcSql);
                         if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                         {
                             loLdcommon.gcConn.Close();
@@ -132,11 +132,11 @@ namespace Ageing
                 DataTable loFilenames = new DataTable();
 
                 // Fill gives loFilenames its columns, and the file-name rows added below are
-                // written into the val_data column of that layout. lccollage also goes to the
+                // written into the val_data column of that layout. lcSql also goes to the
                 // error log, so a failure here records the query text.
-                lccollage = "select to_char(sysdate,'dd/mm/yyyy') val_data from dual";
+                lcSql = "select to_char(sysdate,'dd/mm/yyyy') val_data from dual";
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(lccollage, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loFilenames);
 
                 // The files are made inside lcPath, with or without a trailing separator. The stamp
@@ -266,7 +266,7 @@ namespace Ageing
             }
             catch (Exception loErr)
             {
-                string lcMethodName = string.Empty;
+                string lcLinenumber = string.Empty;
 
                 if (Regex.IsMatch(loErr.StackTrace, "line"))
                 {
@@ -274,11 +274,11 @@ namespace Ageing
                     {
                         // Keeps the stack trace text starting six characters after the first
                         // "line" match. This text is appended to the error message.
-                        lcMethodName = loErr.StackTrace.Substring((Regex.Match(loErr.StackTrace, "line").Index) + 6);
+                        lcLinenumber = loErr.StackTrace.Substring((Regex.Match(loErr.StackTrace, "line").Index) + 6);
                     }
 
                 }
-                loLdcommon.gcErrormessage = "Error while retrieving records! " + loErr.Message + Environment.NewLine + "ERROR IN METHOD : " + MethodBase.GetCurrentMethod().Name + " , " + lcMethodName;
+                loLdcommon.gcErrormessage = "Error while retrieving records! " + loErr.Message + Environment.NewLine + "ERROR IN METHOD : " + MethodBase.GetCurrentMethod().Name + " , " + lcLinenumber;
                 #region Cleanup
                 // Writers may be open here if an exception occurs during either pass. Closing them
                 // releases the partly written files.
@@ -312,7 +312,7 @@ namespace Ageing
 
                 // The login IP is appended to the user id in this log call. The folder-creation
                 // log above passes "ageing" in the same position instead.
-                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loErr.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lccollage);
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loErr.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
 
 
 

@@ -130,24 +130,24 @@ namespace Ageing
                 // file by code in one lookup. If client_code repeats in the result, setting the
                 // key throws and the catch block handles it.
                 loClicodes.PrimaryKey = new[] { loClicodes.Columns["client_code"] };
-                string lcSeparator;
+                string lcPath;
                 // A blank path, including one made only of spaces, falls back to the user's
                 // temporary folder.
                 if (tcFilepath.Trim() == "")
                 {
-                    lcSeparator = Path.GetTempPath();
+                    lcPath = Path.GetTempPath();
                 }
                 else
                 {
-                    lcSeparator = tcFilepath.Trim();
+                    lcPath = tcFilepath.Trim();
                 }
 
                 //Checking for directory
-                if (Directory.Exists(lcSeparator) == false)
+                if (Directory.Exists(lcPath) == false)
                 {
                     // If the folder can't be created, the method returns a null table. The reason
                     // is left in whatever Createdirectory reported.
-                    if (loLdcommon.Createdirectory(lcSeparator) == false)
+                    if (loLdcommon.Createdirectory(lcPath) == false)
                     {
                         tblFilename = null;
                         return;
@@ -157,13 +157,13 @@ namespace Ageing
                 // The passes below write to these four subfolders, so any that is missing is made.
                 foreach (var lcSubfolder in new[] { "/Backup", "/Cash", "/Deriv", "/RISK" })
                 {
-                    Directory.CreateDirectory(lcSeparator + lcSubfolder);
+                    Directory.CreateDirectory(lcPath + lcSubfolder);
                 }
 
                 //start of calculation filenames and directories
                 //Create raw text filename and path
-                string lcFilenameandPathCash = lcSeparator + @"/" + tcBlockcashfile;
-                string lcFilenameandPathDeriv = lcSeparator + @"/" + tcBlockderfile;
+                string lcFilenameandPathCash = lcPath + @"/" + tcBlockcashfile;
+                string lcFilenameandPathDeriv = lcPath + @"/" + tcBlockderfile;
                 lcStr = "select client_code,sebi_block_status ";
                 lcStr = lcStr + "from finsys.client_brok_details ";
                 lcStr = lcStr + "where sebi_block_status <>  'N' and nvl(isactive,1) = 1 ";
@@ -254,8 +254,8 @@ namespace Ageing
 
                 // Second pass, to Backup. It uses the same status-2 rule and line format as the
                 // main folder, so these files match the main ones line for line.
-                lcFilenameandPathCash = lcSeparator + @"/Backup/" + tcBlockcashfile;
-                lcFilenameandPathDeriv = lcSeparator + @"/Backup/" + tcBlockderfile;
+                lcFilenameandPathCash = lcPath + @"/Backup/" + tcBlockcashfile;
+                lcFilenameandPathDeriv = lcPath + @"/Backup/" + tcBlockderfile;
                 loRow = tblFilename.NewRow();
                 loRow["flname"] = lcFilenameandPathCash;
                 loRow["flstatus"] = 0;
@@ -326,8 +326,8 @@ namespace Ageing
 
                 // Third pass: cash goes to the Cash subfolder and derivatives to Deriv. It selects
                 // status 5 instead of 2.
-                lcFilenameandPathCash = lcSeparator + @"/Cash/" + tcBlockcashfile;
-                lcFilenameandPathDeriv = lcSeparator + @"/Deriv/" + tcBlockderfile;
+                lcFilenameandPathCash = lcPath + @"/Cash/" + tcBlockcashfile;
+                lcFilenameandPathDeriv = lcPath + @"/Deriv/" + tcBlockderfile;
                 loRow = tblFilename.NewRow();
                 loRow["flname"] = lcFilenameandPathCash;
                 loRow["flstatus"] = 0;
@@ -392,8 +392,8 @@ namespace Ageing
                     "CSV", "CSV", 0, lnSr, lnDebitbalancesr, new FileInfo(lcFilenameandPathDeriv).Length, File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0);
 
                 //RISK Archive Location Files path & name                    
-                lcFilenameandPathCash = lcSeparator + @"/RISK/" + tcBlockcashfile;
-                lcFilenameandPathDeriv = lcSeparator + @"/RISK/" + tcBlockderfile;
+                lcFilenameandPathCash = lcPath + @"/RISK/" + tcBlockcashfile;
+                lcFilenameandPathDeriv = lcPath + @"/RISK/" + tcBlockderfile;
                 loRow = tblFilename.NewRow();
                 loRow["flname"] = lcFilenameandPathCash;
                 loRow["flstatus"] = 0;
@@ -474,13 +474,13 @@ namespace Ageing
             {
                 // The step number is taken from the stack trace text after the "ig.cs:line "
                 // marker. When no marker is present, Step is reported as 0.
-                var liStackface = 0;
+                var lnStep = 0;
                 if (Regex.IsMatch(e.StackTrace, "ig.cs:line "))
                 {
                     if (Regex.Match(e.StackTrace, "ig.cs:line ").Index > 0)
                     {
                         // The number runs from the end of the marker to the end of its line.
-                        liStackface = Convert.ToInt32(e.StackTrace
+                        lnStep = Convert.ToInt32(e.StackTrace
                                 .Substring(e.StackTrace.IndexOf("ig.cs:line ", 0) + 11).Split('\r', '\n')[0]);
                     }
                 }
@@ -496,7 +496,7 @@ namespace Ageing
                 //end of closing opened connections
 
                 loLdcommon.gcErrormessage = "Unable to process your request. Please contact Backoffice ITeam." + e.Message + Environment.NewLine
-                        + "Function:: " + MethodBase.GetCurrentMethod().Name + "    Step:: " + liStackface;
+                        + "Function:: " + MethodBase.GetCurrentMethod().Name + "    Step:: " + lnStep;
 
                 // lcStr holds the last SQL text built, so the log shows which query was running.
                 // It is logged together with the firm filter.

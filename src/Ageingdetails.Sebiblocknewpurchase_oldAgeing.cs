@@ -28,7 +28,7 @@ namespace Ageing
 			System.IO.StreamWriter streamWriter = null;
 			System.IO.StreamWriter streamWriter2 = null;
 			System.IO.StreamWriter streamWriter3 = null;
-			string text2 = string.Empty;
+			string lcStr = string.Empty;
 			try
 			{
 				if (string.IsNullOrEmpty(tcBlockcashfile))
@@ -64,23 +64,23 @@ namespace Ageing
 					dataTable.ReadXml(tcAgeingfile);
 
 					System.Data.DataTable dataTable2 = new System.Data.DataTable();
-					string selectCommandText = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301876) + tcFirmfilter.Replace(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5278), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301941)) + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5330);
-					text2 = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302004);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302097);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302229);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302334);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(33014);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302405);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302518);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302623);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302688);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302787);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302878);
-					text2 += selectCommandText;
+					string lcFilter = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301876) + tcFirmfilter.Replace(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5278), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301941)) + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(5330);
+					lcStr = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302004);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302097);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302229);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302334);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(33014);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302405);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302518);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302623);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302688);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302787);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302878);
+					lcStr += lcFilter;
 
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(25854);
-					text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302913);
-					loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(text2, loLdcommon.gcConn);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(25854);
+					lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(302913);
+					loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcStr, loLdcommon.gcConn);
 					loLdcommon.moDataadapter.Fill(dataTable2);
 					if (dataTable2.Rows.Count == 0)
 					{
@@ -107,46 +107,46 @@ namespace Ageing
 						{
 							dataTable2.Columns[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
 						};
-						string text3;
+						string lcPath;
 						if (tcFilepath.Trim() == "")
 						{
-							text3 = System.IO.Path.GetTempPath();
+							lcPath = System.IO.Path.GetTempPath();
 						}
 						else
 						{
-							text3 = tcFilepath.Trim();
+							lcPath = tcFilepath.Trim();
 						}
-						if (!System.IO.Directory.Exists(text3) && !loLdcommon.Createdirectory(text3))
+						if (!System.IO.Directory.Exists(lcPath) && !loLdcommon.Createdirectory(lcPath))
 						{
 							tblFilename = null;
 						}
 						else
 						{
-							int num = 0;
-							int num2 = 0;
-							int num3 = 0;
-							string path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303087) + tcBlockcashfile;
-							string path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303087) + tcBlockderfile;
-							text2 = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303100);
-							text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303171);
-							text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303214);
-							text2 += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303235);
+							int lnSr = 0;
+							int lnMf = 0;
+							int lnDebitbalancesr = 0;
+							string lcFilenameandPathCash = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303087) + tcBlockcashfile;
+							string lcFilenameandPathDeriv = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303087) + tcBlockderfile;
+							lcStr = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303100);
+							lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303171);
+							lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303214);
+							lcStr += A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303235);
 
-							loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(text2, loLdcommon.gcConn);
+							loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcStr, loLdcommon.gcConn);
 							loLdcommon.moDataadapter.Fill(tblFilename);
 							System.Data.DataRow dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathCash;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathDeriv;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
-							streamWriter = new System.IO.StreamWriter(path);
-							streamWriter2 = new System.IO.StreamWriter(path2);
+							streamWriter = new System.IO.StreamWriter(lcFilenameandPathCash);
+							streamWriter2 = new System.IO.StreamWriter(lcFilenameandPathDeriv);
 							for (int i = 0; i <= dataTable.Rows.Count - 1; i++)
 							{
-								num++;
+								lnSr++;
 								System.Data.DataRow dataRow2 = dataTable2.Rows.Find(new object[]
 								{
 									dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
@@ -157,12 +157,12 @@ namespace Ageing
 									{
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
 										{
-											num2++;
+											lnMf++;
 											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303414));
 										}
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
 										{
-											num3++;
+											lnDebitbalancesr++;
 											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow2[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[i][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303414));
 										}
 									}
@@ -176,26 +176,26 @@ namespace Ageing
 							{
 								streamWriter2.Close();
 							}
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304114), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304157), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
-							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockcashfile;
-							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockderfile;
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304114), lcFilenameandPathCash, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnMf, new System.IO.FileInfo(lcFilenameandPathCash).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathCash), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304157), lcFilenameandPathDeriv, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnDebitbalancesr, new System.IO.FileInfo(lcFilenameandPathDeriv).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0.0);
+							lcFilenameandPathCash = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockcashfile;
+							lcFilenameandPathDeriv = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303516) + tcBlockderfile;
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathCash;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathDeriv;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
-							streamWriter = new System.IO.StreamWriter(path);
-							streamWriter2 = new System.IO.StreamWriter(path2);
-							num = 0;
-							num2 = 0;
-							num3 = 0;
+							streamWriter = new System.IO.StreamWriter(lcFilenameandPathCash);
+							streamWriter2 = new System.IO.StreamWriter(lcFilenameandPathDeriv);
+							lnSr = 0;
+							lnMf = 0;
+							lnDebitbalancesr = 0;
 							for (int j = 0; j <= dataTable.Rows.Count - 1; j++)
 							{
-								num++;
+								lnSr++;
 								System.Data.DataRow dataRow3 = dataTable2.Rows.Find(new object[]
 								{
 									dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
@@ -206,12 +206,12 @@ namespace Ageing
 									{
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
 										{
-											num2++;
+											lnMf++;
 											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303545));
 										}
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
 										{
-											num3++;
+											lnDebitbalancesr++;
 											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303347) + System.Convert.ToString(!string.IsNullOrWhiteSpace(System.Convert.ToString(dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303352)])) ? dataRow3[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303383)] : dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(3704) + System.Convert.ToString(dataTable.Rows[j][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303545));
 										}
 									}
@@ -225,33 +225,33 @@ namespace Ageing
 							{
 								streamWriter2.Close();
 							}
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304196), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304243), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
-							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303634) + tcBlockcashfile;
-							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockderfile;
-							string text4 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockAgeingfile;
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304196), lcFilenameandPathCash, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnMf, new System.IO.FileInfo(lcFilenameandPathCash).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathCash), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304243), lcFilenameandPathDeriv, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnDebitbalancesr, new System.IO.FileInfo(lcFilenameandPathDeriv).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0.0);
+							lcFilenameandPathCash = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303634) + tcBlockcashfile;
+							lcFilenameandPathDeriv = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockderfile;
+							string lcFilenameandPathAgeing = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303653) + tcBlockAgeingfile;
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathCash;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathDeriv;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = text4;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathAgeing;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
-							streamWriter = new System.IO.StreamWriter(path);
-							streamWriter2 = new System.IO.StreamWriter(path2);
-							streamWriter3 = new System.IO.StreamWriter(text4);
-							num = 0;
-							num2 = 0;
-							num3 = 0;
-							int num4 = 0;
+							streamWriter = new System.IO.StreamWriter(lcFilenameandPathCash);
+							streamWriter2 = new System.IO.StreamWriter(lcFilenameandPathDeriv);
+							streamWriter3 = new System.IO.StreamWriter(lcFilenameandPathAgeing);
+							lnSr = 0;
+							lnMf = 0;
+							lnDebitbalancesr = 0;
+							int lnAgeingsr = 0;
 							for (int k = 0; k <= dataTable.Rows.Count - 1; k++)
 							{
-								num++;
+								lnSr++;
 								System.Data.DataRow dataRow4 = dataTable2.Rows.Find(new object[]
 								{
 									dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
@@ -262,16 +262,16 @@ namespace Ageing
 									{
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
 										{
-											num2++;
+											lnMf++;
 											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304286));
 											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304329));
 										}
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
 										{
-											num3++;
+											lnDebitbalancesr++;
 											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[k][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304372));
-											num4++;
-											if (num4 == 1)
+											lnAgeingsr++;
+											if (lnAgeingsr == 1)
 											{
 												streamWriter3.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304415));
 											}
@@ -292,27 +292,27 @@ namespace Ageing
 							{
 								streamWriter3.Close();
 							}
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304505), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304554), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304599), text4, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num4, new System.IO.FileInfo(text4).Length, System.IO.File.GetLastWriteTime(text4), 0, 0.0);
-							path = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockcashfile;
-							path2 = text3 + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockderfile;
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304505), lcFilenameandPathCash, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnMf, new System.IO.FileInfo(lcFilenameandPathCash).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathCash), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304554), lcFilenameandPathDeriv, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnDebitbalancesr, new System.IO.FileInfo(lcFilenameandPathDeriv).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304599), lcFilenameandPathAgeing, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnAgeingsr, new System.IO.FileInfo(lcFilenameandPathAgeing).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathAgeing), 0, 0.0);
+							lcFilenameandPathCash = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockcashfile;
+							lcFilenameandPathDeriv = lcPath + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303940) + tcBlockderfile;
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathCash;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
 							dataRow = tblFilename.NewRow();
-							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = path2;
+							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(301431)] = lcFilenameandPathDeriv;
 							dataRow[A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303274)] = 0;
 							tblFilename.Rows.Add(dataRow);
-							streamWriter = new System.IO.StreamWriter(path);
-							streamWriter2 = new System.IO.StreamWriter(path2);
-							num = 0;
-							num2 = 0;
-							num3 = 0;
+							streamWriter = new System.IO.StreamWriter(lcFilenameandPathCash);
+							streamWriter2 = new System.IO.StreamWriter(lcFilenameandPathDeriv);
+							lnSr = 0;
+							lnMf = 0;
+							lnDebitbalancesr = 0;
 							for (int l = 0; l <= dataTable.Rows.Count - 1; l++)
 							{
-								num++;
+								lnSr++;
 								System.Data.DataRow dataRow5 = dataTable2.Rows.Find(new object[]
 								{
 									dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122857)]
@@ -323,13 +323,13 @@ namespace Ageing
 									{
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)])) && System.Convert.ToDouble(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122987)]) != 0.0)
 										{
-											num2++;
+											lnMf++;
 											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304286));
 											streamWriter.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304329));
 										}
 										if (!string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)])) && System.Convert.ToDouble(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(122935)]) != 0.0)
 										{
-											num3++;
+											lnDebitbalancesr++;
 											streamWriter2.WriteLine(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(303672) + System.Convert.ToString(dataTable.Rows[l][A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123497)]).Trim() + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304372));
 										}
 									}
@@ -363,10 +363,10 @@ namespace Ageing
 								dataTable2.Dispose();
 							}
 							dataTable2 = null;
-							text2 = null;
+							lcStr = null;
 							dataRow = null;
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304652), path, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num2, new System.IO.FileInfo(path).Length, System.IO.File.GetLastWriteTime(path), 0, 0.0);
-							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304693), path2, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, num, num3, new System.IO.FileInfo(path2).Length, System.IO.File.GetLastWriteTime(path2), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304652), lcFilenameandPathCash, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnMf, new System.IO.FileInfo(lcFilenameandPathCash).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathCash), 0, 0.0);
+							loLdcommon.setUserImportFilesstat(tdFinancedate, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(304693), lcFilenameandPathDeriv, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), 0, lnSr, lnDebitbalancesr, new System.IO.FileInfo(lcFilenameandPathDeriv).Length, System.IO.File.GetLastWriteTime(lcFilenameandPathDeriv), 0, 0.0);
 							loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123516);
 							if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 							{
@@ -378,10 +378,10 @@ namespace Ageing
 			}
 			catch (System.Exception ex)
 			{
-				int num5 = 0;
+				int lnStep = 0;
 				if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123589)) && System.Text.RegularExpressions.Regex.Match(ex.StackTrace, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123589)).Index > 0)
 				{
-					num5 = System.Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123600), 0) + 6).Split('\r', '\n')[0]);
+					lnStep = System.Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123600), 0) + 6).Split('\r', '\n')[0]);
 				}
 				if (streamWriter != null)
 				{
@@ -405,8 +405,8 @@ namespace Ageing
 				}
 				streamWriter = null;
 				streamWriter2 = null;
-				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123613) + ex.Message + System.Environment.NewLine + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123660) + System.Reflection.MethodBase.GetCurrentMethod().Name + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123679) + num5.ToString();
-				loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), text2);
+				loLdcommon.gcErrormessage = A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123613) + ex.Message + System.Environment.NewLine + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123660) + System.Reflection.MethodBase.GetCurrentMethod().Name + A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(123679) + lnStep.ToString();
+				loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, A.c5017699bd238949a5e6169185bb7bd00.cefacc22d6b4f97f3e9b910add22e9b3f(6957), lcStr);
 				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
